@@ -1,0 +1,20 @@
+using System;
+
+namespace GateWay.Data
+{
+    public class BindingInfo
+    {
+        public Object BingSourse { get; set; }
+        public String PropertyName { get; set; }
+
+        /// <summary>
+        /// Free slot for caller data; the constructor never sets it.
+        /// </summary>
+        public object Tag=null;
+        public BindingInfo(object bingSourse, String propertyName)
+        {
+            BingSourse = bingSourse;
+            PropertyName = propertyName;
+        }
+    }
+}

@@ -1,0 +1,437 @@
+using System;
+
+namespace GateWay.Data.Common
+{
+    public static class ExpressionHelper
+    {
+        /// <summary>
+        /// Turns an infix expression into postfix (RPN) for GetValueByRpn. Operand characters are
+        /// copied through and input spaces are dropped. Each operator appends one space so that
+        /// neighbouring operands stay separate. Example: "1+2*3" gives "1 2 3*+".
+        /// </summary>
+        public static string RpnExp(string exp)
+        {
+            string strRpn = "";
+            // Each input character pushes at most one entry, so exp.Length slots are enough.
+            char[] _stackCalc = new char[exp.Length];
+            int spCur = -1;
+            for (int i = 0; i < exp.Length; i++)
+            {
+                char c = exp[i];
+                switch (c)
+                {
+                    case '!':
+                    case '>':
+                    case '<':
+                    case '=':
+                        // A comparison flushes every pending operator back to the nearest '(', so
+                        // it binds looser than anything to its left.
+                        while (spCur >= 0)
+                        {
+                            char top = _stackCalc[spCur--];
+                            if (top == '(')
+                            {
+                                _stackCalc[++spCur] = top;
+                                break;
+                            }
+                            else
+                            {
+                                strRpn += top;
+                            }
+                        }
+                        _stackCalc[++spCur] = c;
+                        // Two-character operators are stored as two entries with the first
+                        // character on top, so popping emits them in reading order. ">=" is stored
+                        // as '=', '>' and comes out as ">=".
+                        if (i + 1 < exp.Length && exp[i + 1] == '=')
+                        {
+                            _stackCalc[spCur] = '=';
+                            _stackCalc[++spCur] = c;
+                            i++;
+                        }
+                        strRpn += " ";
+                        break;
+                    case '&':
+                    case '|':
+                        while (spCur >= 0)
+                        {
+                            char top = _stackCalc[spCur--];
+                            if (top == '(')
+                            {
+                                _stackCalc[++spCur] = top;
+                                break;
+                            }
+                            else
+                            {
+                                strRpn += top;
+                            }
+                        }
+                        _stackCalc[++spCur] = c;
+                        // A doubled && or || is kept as two entries and emitted as two characters;
+                        // a single & or | stays one.
+                        if (i + 1 < exp.Length && exp[i + 1] == c)
+                        {
+                            _stackCalc[spCur] = c;
+                            _stackCalc[++spCur] = c;
+                            i++;
+                        }
+                        strRpn += " ";
+                        break;
+                    case '+':
+                    case '-':
+                        while (spCur >= 0)
+                        {
+                            char top = _stackCalc[spCur--];
+                            if (top == '(')
+                            {
+                                _stackCalc[++spCur] = top;
+                                break;
+                            }
+                            // + and - stop at '(' or at a pending comparison, so arithmetic binds
+                            // tighter than a comparison to its left. A '!' or '=' counts as a
+                            // comparison only with another '=' beneath it, which is how "!=" and
+                            // "==" are stored.
+                            if (top == '>' || top == '<' ||
+                                ((top == '!' || top == '=') && spCur >= 0 && _stackCalc[spCur] == '='))
+                            {
+                                _stackCalc[++spCur] = top;
+                                break;
+                            }
+                            else
+                            {
+                                strRpn += top;
+                            }
+                        }
+                        _stackCalc[++spCur] = c;
+                        strRpn += " ";
+                        break;
+                    case '*':
+                    case '/':
+                        while (spCur >= 0)
+                        {
+                            char top = _stackCalc[spCur--];
+                            if (top == '(')
+                            {
+                                _stackCalc[++spCur] = top;
+                                break;
+                            }
+                            // * and / stop only at '(' or a pending + or -, so they bind tighter
+                            // than addition.
+                            if (top == '+' || top == '-')
+                            {
+                                _stackCalc[++spCur] = top;
+                                break;
+                            }
+                            else
+                            {
+                                strRpn += top;
+                            }
+                        }
+                        _stackCalc[++spCur] = c;
+                        strRpn += " ";
+                        break;
+                    case '(':
+                        _stackCalc[++spCur] = c;
+                        strRpn += " ";
+                        break;
+                    case ')':
+                        // Emits everything down to the matching '(' and discards the parenthesis
+                        // itself.
+                        while (spCur >= 0)
+                        {
+                            char top = _stackCalc[spCur--];
+                            if (top == '(')
+                            {
+                                break;
+                            }
+                            else
+                            {
+                                strRpn += top;
+                            }
+                        }
+                        strRpn += " ";
+                        break;
+                    case ' ':
+                        break;
+                    default:
+                        strRpn += c;
+                        break;
+                }
+            }
+            // Leftovers pop in reverse order, for example '*' before '+' in "1 2 3*+".
+            while (spCur >= 0)
+            {
+                char top = _stackCalc[spCur--];
+                strRpn += top;
+            }
+            return strRpn;
+        }
+
+        public static object GetValueByRpn(string rpnExp)
+        {
+            // Every push consumes at least one input character, so rpnExp.Length slots are enough.
+            object[] _stackCalc = new object[rpnExp.Length];
+
+            object leftVal, rightVal, result = null;
+            bool IsNumber = false;
+            bool IsString = false;
+            int spCur = -1;
+            string strNode = "";
+            for (int i = 0; i < rpnExp.Length; i++)
+            {
+                char c = rpnExp[i];
+                // Lookahead windows of two, four and five characters detect two-character
+                // operators, "true" and "false". Each window is empty when it would run past the
+                // end.
+                string s = i + 1 < rpnExp.Length ? rpnExp.Substring(i, 2) : "";
+                string s2 = i + 3 < rpnExp.Length ? rpnExp.Substring(i, 4) : "";
+                string s3 = i + 4 < rpnExp.Length ? rpnExp.Substring(i, 5) : "";
+
+                // Inside quotes, digits and the words true and false stay plain text.
+                if (IsString == false)
+                {
+                    if ((c >= '0' && c <= '9') || c == '.')
+                    { IsNumber = true; strNode += c; }
+                    // Jumps to the last letter of the word; the literal is pushed at the next
+                    // space or at the end.
+                    if (s2.ToLower() == "true") { strNode = "true"; i += 3; c = rpnExp[i]; }
+                    if (s3.ToLower() == "false") { strNode = "false"; i += 4; c = rpnExp[i]; }
+                }
+                if (c == '"')
+                {
+                    if (IsNumber == false)
+                    {
+                        IsString = !IsString;
+                        if (IsString == false)
+                        {
+                            if (strNode != "")
+                            {
+                                _stackCalc[++spCur] = strNode;
+                                strNode = "";
+                            }
+                        }
+                    }
+                    else
+                    {
+                        IsNumber = false;
+                    }
+                }
+                else if (IsString)
+                {
+                    strNode += c;
+                }
+                if (IsString == false)
+                {
+                    // A token ends at a space, which RpnExp puts after each operator, or at the
+                    // last character.
+                    if ((c == ' ' || i==rpnExp.Length-1) && strNode != "")
+                    {
+                        if(strNode=="true" || strNode=="false")
+                            _stackCalc[++spCur] = Convert.ToBoolean(strNode);
+                        else
+                        {
+                            _stackCalc[++spCur] = Convert.ToDouble(strNode);
+                            IsNumber = false;
+                        }
+                        strNode = "";
+                    }
+                }
+                if (s == "&&" || s == "||")
+                {
+                    // A literal written right before the operator has no space to flush it yet, so
+                    // it is pushed here first.
+                    if (strNode != "")
+                    {
+                        _stackCalc[++spCur] = Convert.ToBoolean(strNode);
+                        strNode = "";
+                    }
+                    rightVal = _stackCalc[spCur--];
+                    leftVal = _stackCalc[spCur--];
+                    // When both operands are bool, the result is pushed and i++ skips the second
+                    // character of the operator.
+                    if (leftVal is bool && rightVal is bool)
+                    {
+                        bool left = (bool)leftVal;
+                        bool right = (bool)rightVal;
+
+                        switch (s)
+                        {
+                            case "&&":
+                                result = left && right;
+                                i++;
+                                break;
+                            case "||":
+                                result = left || right;
+                                i++;
+                                break;
+                        }
+                        _stackCalc[++spCur] = result;
+                    }
+                }
+                if (c == '>' || c == '<' || c == '!' || c == '=')
+                {
+                    if (strNode != "")
+                    {
+                        _stackCalc[++spCur] = Convert.ToDouble(strNode);
+                        strNode = "";
+                    }
+                    rightVal = _stackCalc[spCur--];
+                    leftVal = _stackCalc[spCur--];
+                    // Strings compare with string.Compare under the current culture, so their
+                    // order follows culture rules, not character codes.
+                    if (leftVal is string && rightVal is string)
+                    {
+                        string left = leftVal as string;
+                        string right = rightVal as string;
+                        switch (c)
+                        {
+                            case '>':
+                                // A two-character operator is read at its first character; i++
+                                // skips the second so it is not taken as a new operator.
+                                if (s == ">=")
+                                {
+                                    result = string.Compare(left, right) >= 0;
+                                    i++;
+                                }
+                                else
+                                {
+                                    result = string.Compare(left, right) > 0;
+                                }
+                                break;
+                            case '<':
+                                if (s == "<=")
+                                {
+                                    result = string.Compare(left, right) <= 0;
+                                    i++;
+                                }
+                                else
+                                {
+                                    result = string.Compare(left, right) < 0;
+                                }
+                                break;
+                            case '!':
+                                if (s == "!=")
+                                {
+                                    result = string.Compare(left, right) != 0;
+                                    i++;
+                                }
+                                else
+                                {
+                                    // A lone '!' or '=' is not an operator; the exception carries
+                                    // its position.
+                                    throw new Exception("! " + i);
+                                }
+                                break;
+                            case '=':
+                                if (s == "==")
+                                {
+                                    result = string.Compare(left, right) == 0;
+                                    i++;
+                                }
+                                else
+                                {
+                                    throw new Exception("= " + i);
+                                }
+                                break;
+
+                        }
+                        _stackCalc[++spCur] = result;
+                    }
+
+                    if (leftVal is double && rightVal is double)
+                    {
+                        double left = (double)leftVal;
+                        double right = (double)rightVal;
+                        switch (c)
+                        {
+                            case '>':
+                                if (s == ">=")
+                                {
+                                    result = left >= right;
+                                    i++;
+                                }
+                                else
+                                {
+                                    result = left > right;
+                                }
+                                break;
+                            case '<':
+                                if (s == "<=")
+                                {
+                                    result = left <= right;
+                                    i++;
+                                }
+                                else
+                                {
+                                    result = left < right;
+                                }
+                                break;
+                            case '!':
+                                if (s == "!=")
+                                {
+                                    result = left != right;
+                                    i++;
+                                }
+                                else
+                                {
+                                    throw new Exception("! " + i);
+                                }
+                                break;
+                            case '=':
+                                if (s == "==")
+                                {
+                                    result = left == right;
+                                    i++;
+                                }
+                                else
+                                {
+                                    throw new Exception("= " + i);
+                                }
+                                break;
+
+                        }
+                        _stackCalc[++spCur] = result;
+                    }
+                }
+                if (c == '+' || c == '-' || c == '*' || c == '/')
+                {
+                    if (strNode != "")
+                    {
+                        _stackCalc[++spCur] = Convert.ToDouble(strNode);
+                        strNode = "";
+                    }
+                    rightVal = _stackCalc[spCur--];
+                    leftVal = _stackCalc[spCur--];
+                    if (leftVal is double && rightVal is double)
+                    {
+                        double left = (double)leftVal;
+                        double right = (double)rightVal;
+                        switch (c)
+                        {
+                            case '+':
+                                result = left + right;
+                                break;
+                            case '-':
+                                result = left - right;
+                                break;
+                            case '*':
+                                result = left * right;
+                                break;
+                            case '/':
+                                // Double division: dividing by zero gives Infinity or NaN, never
+                                // an exception.
+                                result = left / right;
+                                break;
+                            default:
+                                result = 0;
+                                break;
+                        }
+                    }
+                    _stackCalc[++spCur] = result;
+                }
+            }
+            result = _stackCalc[spCur--];
+            return result;
+        }
+    }
+}
