@@ -2,7 +2,7 @@ namespace Gateway.Host
 {
     using System;
     using System.Configuration;
-    using System.Data.SqlClient;
+    using System.Data.Common;
     using System.Diagnostics;
     using System.Globalization;
     using System.IO;
@@ -423,12 +423,13 @@ namespace Gateway.Host
         }
 
         /// <summary>
-        /// Only SqlException is retried, every 5 s. A missing "GatewayContext" connection string,
+        /// Only the provider's DbException is retried, every 5 s. A missing "GatewayContext" connection string,
         /// or any other error, escapes to Enable.
         /// </summary>
         private static void WaitUntilGatewayDbReady(CancellationToken cancellationToken)
         {
-            var connectionString = ConfigurationManager.ConnectionStrings["GatewayContext"].ConnectionString;
+            var connectionString = ConfigurationManager.ConnectionStrings["GatewayContext"];
+            var factory = DbProviderFactories.GetFactory(connectionString.ProviderName);
 
             bool isReady = false;
 
@@ -436,14 +437,15 @@ namespace Gateway.Host
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                using (var connection = new SqlConnection(connectionString))
+                using (var connection = factory.CreateConnection())
                 {
+                    connection.ConnectionString = connectionString.ConnectionString;
                     try
                     {
                         connection.Open();
                         isReady = true;
                     }
-                    catch (SqlException e)
+                    catch (DbException e)
                     {
                         Logger.LogErrorFormat(
                             "The database for persisting the workflow is not available. Check that the Db is accessible with the provided credentials and in particular, when using mirroring, that the DB Instance is principal. Will try again in {0} sec.{1}{2}",

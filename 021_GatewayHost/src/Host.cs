@@ -11,6 +11,7 @@ namespace Gateway.Host
     using ProjectBase.Tools.Logging.Wrapper;
     using RegistrationService.Model;
     using ReportingService.Model;
+    using ReportingInfo = ReportingService.Model.ReportingInfo;
     using RoutingService.Model;
     using ServiceStack.Common.Web;
     using ServiceStack.ServiceHost;

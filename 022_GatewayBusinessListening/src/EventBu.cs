@@ -85,9 +85,9 @@ namespace Gateway.Business.Listening
 
             _listener.RegisterEvent(WorkflowInstanceKey, _evt);
 
-            // Only entities that are not New get their criteria written back here; a New entity
+            // Only a New entity gets its criteria written and is stored here; a stored one
             // returns without any save.
-            if (_entity.EntityState == EEntityState.New)
+            if (_entity.EntityState != EEntityState.New)
             {
                 // create has not been called because event already exists
                 return;

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
 
 using Gateway.Plugin.Configuration;
 using Gateway.Data;
