@@ -13,7 +13,7 @@ namespace Gateway.Plugin.Common.Contracts
     public static class Adapt
     {
         [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
-        public static TView ToView<TContract, TView, TAdapter>(TContract contract)
+        public static TView ToView<TContract, TView, TAdapter>(this TContract contract)
             where TContract : IContract
             where TAdapter : class, TView
         {
@@ -30,7 +30,7 @@ namespace Gateway.Plugin.Common.Contracts
         }
 
         [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
-        public static TContract ToContract<TView, TContract, TAdapter>(TView view)
+        public static TContract ToContract<TView, TContract, TAdapter>(this TView view)
             where TContract : IContract
             where TAdapter : class, TContract
         {

@@ -1,0 +1,22 @@
+namespace Gateway.Publication.AddInViews
+{
+    /// <summary>
+    /// What a publisher is told about an agent.
+    /// </summary>
+    public interface IAgentInfo
+    {
+        string JobRootEndpoint { get; }
+
+        string StatusUrl { get; }
+
+        string AgentName { get; }
+
+        string AgentVersion { get; }
+
+        string Uuid { get; }
+
+        string SessionId { get; }
+
+        string SerialNumber { get; }
+    }
+}
