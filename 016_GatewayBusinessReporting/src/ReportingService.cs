@@ -10,7 +10,6 @@ namespace Gateway.Business.Reporting
 	using Gateway.Plugin.Common.ViewAdapters;
 	using Gateway.Reporting.HostViews;
 
-	using ProjectBase.Collections;
 	using ProjectBase.Configuration;
 	using ProjectBase.Logging;
 	using ProjectBase.Notification;
