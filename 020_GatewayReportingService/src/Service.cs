@@ -4,6 +4,7 @@ using Gateway.Business.Reporting;
 using ServiceStack.ServiceInterface;
 using ProjectBase.Tools.Logging.Wrapper;
 using Gateway.ReportingService.Model;
+using ReportingInfo = Gateway.ReportingService.Model.ReportingInfo;
 using Gateway.DependencyInjection;
 
 namespace Gateway.ReportingService

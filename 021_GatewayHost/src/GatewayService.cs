@@ -249,7 +249,7 @@ namespace Gateway.Host
                             typeof(RegistrationService.Service).Assembly,
                             typeof(RoutingService.Service).Assembly,
                             typeof(ListeningService.Service).Assembly,
-                            typeof(ReportingService.Service).Assembly);
+                            typeof(Gateway.ReportingService.Service).Assembly);
                         Logger.LogDebug("Host created.");
 
                         Logger.LogDebug("Initializing the host...");

@@ -7,6 +7,7 @@ namespace Gateway.Host
     using Business.Reporting;
     using DependencyInjection;
     using Funq;
+    using Container = Funq.Container;
     using ListeningService.Model;
     using ProjectBase.Tools.Logging.Wrapper;
     using RegistrationService.Model;
