@@ -13,6 +13,6 @@ namespace Gateway.Data
         /// </summary>
         /// <param name="beginTransaction">True to call <see cref="UnitOfWork.BeginTransaction()"/>.</param>
         /// <returns>A new <see cref="IUnitOfWork"/>.</returns>
-        IUnitOfWork Create( bool beginTransaction );
+        IUnitOfWork Create( bool beginTransaction = true );
     }
 }

@@ -1,7 +1,7 @@
 using ProjectBase.Data.EntityFramework;
 using ProjectBase.Data.EntityFramework.Repository;
 using System.Data.Entity;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using System.Data.Entity.Infrastructure;
 
 namespace Gateway.Data

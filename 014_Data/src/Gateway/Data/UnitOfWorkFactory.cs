@@ -3,6 +3,7 @@ namespace Gateway.Data
     using System;
     using System.Data;
     using System.Data.Entity;
+    using System.Data.Entity.Core;
     using System.Data.SqlClient;
     using System.Reflection;
     using System.Threading;
@@ -61,7 +62,7 @@ namespace Gateway.Data
                         dbReady = true;
                         Logger.LogDebug( "The database is ready." );
                     }
-                    catch( SqlException e )
+                    catch( System.Data.DataException e )
                     {
                         LoggerErrorAndWait( "Could not access the SQL Database. Database might be in mirror state.", e );
                     }

@@ -32,7 +32,8 @@ namespace Gateway.Data.Migrations
                     {
                         ID = c.Guid(nullable: false),
                         Name = c.String(),
-                        RootUrl = c.String(),
+                        SubmitUrl = c.String(),
+                        CancelUrl = c.String(),
                         ConnectedUrl = c.String(),
                         IsConnected = c.Boolean(nullable: false),
                     })
