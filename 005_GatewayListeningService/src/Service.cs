@@ -110,6 +110,7 @@ namespace Gateway.ListeningService
         {
             return evt != null ? new Model.Event
             {
+                Id = evt.Id.ToString(),
                 ListenerName = evt.ListenerName,
                 WorkflowInstanceKey = evt.WorkflowInstanceKey,
                 Criteria = (IDictionary<string, string>)evt.Criteria

@@ -52,6 +52,15 @@ namespace Gateway.Tests
             return _lines.TryTake(out line, 10000) ? line : null;
         }
 
+        /// <summary>
+        /// The next operation the agent received, past its WSDL downloads.
+        /// </summary>
+        public string NextCall()
+        {
+            var line = NextLine();
+            return line != null && line.StartsWith("GET ") ? NextCall() : line;
+        }
+
         public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -19,13 +19,6 @@ namespace Gateway.Tests
             return new WorkflowService.WorkflowService().CreateClient(_agent.Url);
         }
 
-        /// <summary>The next operation the agent received, past its WSDL downloads.</summary>
-        private string NextCall()
-        {
-            var line = _agent.NextLine();
-            return line != null && line.StartsWith("GET ") ? NextCall() : line;
-        }
-
         [Fact]
         public void ExecuteResumeAndCancelReachTheAgentWithKeyAndParameters()
         {
@@ -35,9 +28,9 @@ namespace Gateway.Tests
                 client.Resume("<approved>yes</approved>", "k1", "Approve");
                 client.Cancel("<reason>done</reason>", "k1");
             }
-            Assert.Equal("Execute k1 <start id=\"1\" />", NextCall());
-            Assert.Equal("Approve k1 <approved>yes</approved>", NextCall());
-            Assert.Equal("Cancel k1 <reason>done</reason>", NextCall());
+            Assert.Equal("Execute k1 <start id=\"1\" />", _agent.NextCall());
+            Assert.Equal("Approve k1 <approved>yes</approved>", _agent.NextCall());
+            Assert.Equal("Cancel k1 <reason>done</reason>", _agent.NextCall());
         }
 
         [Fact]
@@ -48,8 +41,8 @@ namespace Gateway.Tests
                 client.Execute("<start />", "k2");
                 client.Resume(new Dictionary { { "File", "a.txt" } }, "k2", "FileArrived");
             }
-            NextCall();
-            Assert.Equal("FileArrived k2 <Dictionary><Item Key=\"File\">a.txt</Item></Dictionary>", NextCall());
+            _agent.NextCall();
+            Assert.Equal("FileArrived k2 <Dictionary><Item Key=\"File\">a.txt</Item></Dictionary>", _agent.NextCall());
         }
 
         [Fact]
@@ -94,7 +87,7 @@ namespace Gateway.Tests
                 Assert.Throws<ArgumentException>(() => client.Resume("", "k5", "Approve"));
                 client.Execute("<ok />", "k5");
             }
-            Assert.Equal("Execute k5 <ok />", NextCall());
+            Assert.Equal("Execute k5 <ok />", _agent.NextCall());
         }
     }
 }
