@@ -32,7 +32,7 @@ namespace Gateway.Business
             if (publisherService == null)
                 throw new ArgumentNullException("publisherService");
 
-            if (publisherService == null)
+            if (workflowService == null)
                 throw new ArgumentNullException("workflowService");
 
             _unitOfWorkFactory = unitOfWorkFactory;

@@ -381,8 +381,8 @@ namespace Gateway.Host
             string pipelinePath = Path.Combine(assemblyPath, PluginPipelineRelativePath);
 
             Logger.LogInfoFormat("Service Configuration: root service uri: '{0}'", rootServiceUri);
-            Logger.LogInfoFormat("Service Configuration: add-in path: '{0}'", pipelinePath);
-            Logger.LogInfoFormat("Service Configuration: pipeline path: '{0}'", pluginsPath);
+            Logger.LogInfoFormat("Service Configuration: add-in path: '{0}'", pluginsPath);
+            Logger.LogInfoFormat("Service Configuration: pipeline path: '{0}'", pipelinePath);
 
             var containerSettings = new ContainerSettings(servicesPort, rootServiceUri, statusRootUri, pipelinePath, pluginsPath);
             return containerSettings;
