@@ -27,7 +27,7 @@ namespace ProjectBase.Tools.Logging.BitFactory
 
         public void LogError(string message, Exception exception)
         {
-            _logger.LogError(message, exception);
+            _logger.LogErrorFormat("{0}{1}{2}", message, Environment.NewLine, exception);
         }
     }
 }

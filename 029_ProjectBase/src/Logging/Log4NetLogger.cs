@@ -22,19 +22,14 @@ namespace ProjectBase.Tools.Logging.Wrapper
         public bool IsFatalEnabled { get { return _log.IsFatalEnabled; } }
 
         public void LogDebug(object message) { _log.Debug(message); }
-        public void LogDebug(object message, Exception exception) { _log.Debug(message, exception); }
         public void LogDebugFormat(string format, params object[] args) { _log.DebugFormat(format, args); }
         public void LogInfo(object message) { _log.Info(message); }
-        public void LogInfo(object message, Exception exception) { _log.Info(message, exception); }
         public void LogInfoFormat(string format, params object[] args) { _log.InfoFormat(format, args); }
         public void LogWarn(object message) { _log.Warn(message); }
-        public void LogWarn(object message, Exception exception) { _log.Warn(message, exception); }
         public void LogWarnFormat(string format, params object[] args) { _log.WarnFormat(format, args); }
         public void LogError(object message) { _log.Error(message); }
-        public void LogError(object message, Exception exception) { _log.Error(message, exception); }
         public void LogErrorFormat(string format, params object[] args) { _log.ErrorFormat(format, args); }
         public void LogFatal(object message) { _log.Fatal(message); }
-        public void LogFatal(object message, Exception exception) { _log.Fatal(message, exception); }
         public void LogFatalFormat(string format, params object[] args) { _log.FatalFormat(format, args); }
     }
 
