@@ -1,14 +1,10 @@
-using System;
-
 namespace Gateway.Plugin.Common.HostViews
 {
     /// <summary>
-    /// Hands out loggers by name or by type.
+    /// Hands out loggers by name.
     /// </summary>
     public interface ILoggerFactoryView
     {
         ILoggerView GetLogger(string name);
-
-        ILoggerView GetLogger(Type type);
     }
 }

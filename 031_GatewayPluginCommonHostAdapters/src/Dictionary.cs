@@ -18,23 +18,50 @@ namespace Gateway.Plugin.Common.HostAdapters
             _view = view;
         }
 
-        public void Add(string key, string value) { _view.Add(key, value); }
+        public void Add(string key, string value)
+        {
+            _view.Add(key, value);
+        }
 
-        public bool ContainsKey(string key) { return _view.ContainsKey(key); }
+        public bool ContainsKey(string key)
+        {
+            return _view.ContainsKey(key);
+        }
 
-        public bool Remove(string key) { return _view.Remove(key); }
+        public bool Remove(string key)
+        {
+            return _view.Remove(key);
+        }
 
-        public bool TryGetValue(string key, out string value) { return _view.TryGetValue(key, out value); }
+        public bool TryGetValue(string key, out string value)
+        {
+            return _view.TryGetValue(key, out value);
+        }
 
-        public int Count { get { return _view.Count; } }
+        public int Count
+        {
+            get { return _view.Count; }
+        }
 
-        public ICollection<string> Values { get { return _view.Values; } }
+        public ICollection<string> Values
+        {
+            get { return _view.Values; }
+        }
 
-        public ICollection<string> Keys { get { return _view.Keys; } }
+        public ICollection<string> Keys
+        {
+            get { return _view.Keys; }
+        }
 
-        public void Clear() { _view.Clear(); }
+        public void Clear()
+        {
+            _view.Clear();
+        }
 
-        public object Clone() { return _view.Clone(); }
+        public object Clone()
+        {
+            return _view.Clone();
+        }
     }
 
     /// <summary>
@@ -54,22 +81,49 @@ namespace Gateway.Plugin.Common.HostAdapters
             _handle = new ContractHandle(_contract);
         }
 
-        public void Add(string key, string value) { _contract.Add(key, value); }
+        public void Add(string key, string value)
+        {
+            _contract.Add(key, value);
+        }
 
-        public bool ContainsKey(string key) { return _contract.ContainsKey(key); }
+        public bool ContainsKey(string key)
+        {
+            return _contract.ContainsKey(key);
+        }
 
-        public bool Remove(string key) { return _contract.Remove(key); }
+        public bool Remove(string key)
+        {
+            return _contract.Remove(key);
+        }
 
-        public bool TryGetValue(string key, out string value) { return _contract.TryGetValue(key, out value); }
+        public bool TryGetValue(string key, out string value)
+        {
+            return _contract.TryGetValue(key, out value);
+        }
 
-        public int Count { get { return _contract.Count; } }
+        public int Count
+        {
+            get { return _contract.Count; }
+        }
 
-        public ICollection<string> Values { get { return _contract.Values; } }
+        public ICollection<string> Values
+        {
+            get { return _contract.Values; }
+        }
 
-        public ICollection<string> Keys { get { return _contract.Keys; } }
+        public ICollection<string> Keys
+        {
+            get { return _contract.Keys; }
+        }
 
-        public void Clear() { _contract.Clear(); }
+        public void Clear()
+        {
+            _contract.Clear();
+        }
 
-        public object Clone() { return _contract.Clone(); }
+        public object Clone()
+        {
+            return _contract.Clone();
+        }
     }
 }

@@ -17,32 +17,130 @@ namespace Gateway.Plugin.Common.HostAdapters
             _view = view;
         }
 
-        public void LogDebug(string message) { _view.LogDebug(message); }
-        public void LogDebugFormat(string format, string arg0) { _view.LogDebugFormat(format, arg0); }
-        public void LogDebugFormat(string format, string arg0, string arg1) { _view.LogDebugFormat(format, arg0, arg1); }
-        public void LogDebugFormat(string format, params string[] args) { _view.LogDebugFormat(format, (object[])args); }
-        public void LogError(string message) { _view.LogError(message); }
-        public void LogErrorFormat(string format, string arg0) { _view.LogErrorFormat(format, arg0); }
-        public void LogErrorFormat(string format, string arg0, string arg1) { _view.LogErrorFormat(format, arg0, arg1); }
-        public void LogErrorFormat(string format, params string[] args) { _view.LogErrorFormat(format, (object[])args); }
-        public void LogFatal(string message) { _view.LogFatal(message); }
-        public void LogFatalFormat(string format, string arg0) { _view.LogFatalFormat(format, arg0); }
-        public void LogFatalFormat(string format, string arg0, string arg1) { _view.LogFatalFormat(format, arg0, arg1); }
-        public void LogFatalFormat(string format, params string[] args) { _view.LogFatalFormat(format, (object[])args); }
-        public void LogInfo(string message) { _view.LogInfo(message); }
-        public void LogInfoFormat(string format, string arg0) { _view.LogInfoFormat(format, arg0); }
-        public void LogInfoFormat(string format, string arg0, string arg1) { _view.LogInfoFormat(format, arg0, arg1); }
-        public void LogInfoFormat(string format, params string[] args) { _view.LogInfoFormat(format, (object[])args); }
-        public void LogWarn(string message) { _view.LogWarn(message); }
-        public void LogWarnFormat(string format, string arg0) { _view.LogWarnFormat(format, arg0); }
-        public void LogWarnFormat(string format, string arg0, string arg1) { _view.LogWarnFormat(format, arg0, arg1); }
-        public void LogWarnFormat(string format, params string[] args) { _view.LogWarnFormat(format, (object[])args); }
+        public void LogDebug(string message)
+        {
+            _view.LogDebug(message);
+        }
 
-        public bool IsDebugEnabled { get { return _view.IsDebugEnabled; } }
-        public bool IsInfoEnabled { get { return _view.IsInfoEnabled; } }
-        public bool IsWarnEnabled { get { return _view.IsWarnEnabled; } }
-        public bool IsErrorEnabled { get { return _view.IsErrorEnabled; } }
-        public bool IsFatalEnabled { get { return _view.IsFatalEnabled; } }
+        public void LogDebugFormat(string format, string arg0)
+        {
+            _view.LogDebugFormat(format, arg0);
+        }
+
+        public void LogDebugFormat(string format, string arg0, string arg1)
+        {
+            _view.LogDebugFormat(format, arg0, arg1);
+        }
+
+        public void LogDebugFormat(string format, params string[] args)
+        {
+            _view.LogDebugFormat(format, (object[])args);
+        }
+
+        public void LogError(string message)
+        {
+            _view.LogError(message);
+        }
+
+        public void LogErrorFormat(string format, string arg0)
+        {
+            _view.LogErrorFormat(format, arg0);
+        }
+
+        public void LogErrorFormat(string format, string arg0, string arg1)
+        {
+            _view.LogErrorFormat(format, arg0, arg1);
+        }
+
+        public void LogErrorFormat(string format, params string[] args)
+        {
+            _view.LogErrorFormat(format, (object[])args);
+        }
+
+        public void LogFatal(string message)
+        {
+            _view.LogFatal(message);
+        }
+
+        public void LogFatalFormat(string format, string arg0)
+        {
+            _view.LogFatalFormat(format, arg0);
+        }
+
+        public void LogFatalFormat(string format, string arg0, string arg1)
+        {
+            _view.LogFatalFormat(format, arg0, arg1);
+        }
+
+        public void LogFatalFormat(string format, params string[] args)
+        {
+            _view.LogFatalFormat(format, (object[])args);
+        }
+
+        public void LogInfo(string message)
+        {
+            _view.LogInfo(message);
+        }
+
+        public void LogInfoFormat(string format, string arg0)
+        {
+            _view.LogInfoFormat(format, arg0);
+        }
+
+        public void LogInfoFormat(string format, string arg0, string arg1)
+        {
+            _view.LogInfoFormat(format, arg0, arg1);
+        }
+
+        public void LogInfoFormat(string format, params string[] args)
+        {
+            _view.LogInfoFormat(format, (object[])args);
+        }
+
+        public void LogWarn(string message)
+        {
+            _view.LogWarn(message);
+        }
+
+        public void LogWarnFormat(string format, string arg0)
+        {
+            _view.LogWarnFormat(format, arg0);
+        }
+
+        public void LogWarnFormat(string format, string arg0, string arg1)
+        {
+            _view.LogWarnFormat(format, arg0, arg1);
+        }
+
+        public void LogWarnFormat(string format, params string[] args)
+        {
+            _view.LogWarnFormat(format, (object[])args);
+        }
+
+        public bool IsDebugEnabled
+        {
+            get { return _view.IsDebugEnabled; }
+        }
+
+        public bool IsInfoEnabled
+        {
+            get { return _view.IsInfoEnabled; }
+        }
+
+        public bool IsWarnEnabled
+        {
+            get { return _view.IsWarnEnabled; }
+        }
+
+        public bool IsErrorEnabled
+        {
+            get { return _view.IsErrorEnabled; }
+        }
+
+        public bool IsFatalEnabled
+        {
+            get { return _view.IsFatalEnabled; }
+        }
     }
 
     /// <summary>

@@ -17,25 +17,52 @@ namespace Gateway.Plugin.Common.ViewAdapters
             _dictionary = dictionary;
         }
 
-        public void Add(string key, string value) { _dictionary.Add(key, value); }
+        public void Add(string key, string value)
+        {
+            _dictionary.Add(key, value);
+        }
 
-        public bool ContainsKey(string key) { return _dictionary.ContainsKey(key); }
+        public bool ContainsKey(string key)
+        {
+            return _dictionary.ContainsKey(key);
+        }
 
-        public bool Remove(string key) { return _dictionary.Remove(key); }
+        public bool Remove(string key)
+        {
+            return _dictionary.Remove(key);
+        }
 
-        public bool TryGetValue(string key, out string value) { return _dictionary.TryGetValue(key, out value); }
+        public bool TryGetValue(string key, out string value)
+        {
+            return _dictionary.TryGetValue(key, out value);
+        }
 
-        public int Count { get { return _dictionary.Count; } }
+        public int Count
+        {
+            get { return _dictionary.Count; }
+        }
 
-        public ICollection<string> Values { get { return _dictionary.Values; } }
+        public ICollection<string> Values
+        {
+            get { return _dictionary.Values; }
+        }
 
-        public ICollection<string> Keys { get { return _dictionary.Keys; } }
+        public ICollection<string> Keys
+        {
+            get { return _dictionary.Keys; }
+        }
 
-        public void Clear() { _dictionary.Clear(); }
+        public void Clear()
+        {
+            _dictionary.Clear();
+        }
 
         /// <summary>
         /// A copy of the dictionary itself, which can cross the boundary.
         /// </summary>
-        public object Clone() { return _dictionary.Clone(); }
+        public object Clone()
+        {
+            return _dictionary.Clone();
+        }
     }
 }

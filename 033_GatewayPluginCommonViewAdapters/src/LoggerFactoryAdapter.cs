@@ -1,4 +1,3 @@
-using System;
 using Gateway.Plugin.Common.HostViews;
 using ProjectBase.Tools.Logging.Wrapper;
 
@@ -13,22 +12,12 @@ namespace Gateway.Plugin.Common.ViewAdapters
 
         public LoggerFactoryAdapter(ILoggerFactory loggerFactory)
         {
-            if (loggerFactory == null)
-            {
-                throw new ArgumentNullException("loggerFactory");
-            }
-
             _loggerFactory = loggerFactory;
         }
 
         public ILoggerView GetLogger(string name)
         {
             return new LoggerAdapter(_loggerFactory.GetLogger(name));
-        }
-
-        public ILoggerView GetLogger(Type type)
-        {
-            return new LoggerAdapter(_loggerFactory.GetLogger(type));
         }
     }
 
@@ -44,31 +33,129 @@ namespace Gateway.Plugin.Common.ViewAdapters
             _logger = logger;
         }
 
-        public void LogDebug(string message) { _logger.LogDebug(message); }
-        public void LogDebugFormat(string format, object arg0) { _logger.LogDebugFormat(format, arg0); }
-        public void LogDebugFormat(string format, object arg0, object arg1) { _logger.LogDebugFormat(format, arg0, arg1); }
-        public void LogDebugFormat(string format, params object[] args) { _logger.LogDebugFormat(format, args); }
-        public void LogError(string message) { _logger.LogError(message); }
-        public void LogErrorFormat(string format, object arg0) { _logger.LogErrorFormat(format, arg0); }
-        public void LogErrorFormat(string format, object arg0, object arg1) { _logger.LogErrorFormat(format, arg0, arg1); }
-        public void LogErrorFormat(string format, params object[] args) { _logger.LogErrorFormat(format, args); }
-        public void LogFatal(string message) { _logger.LogFatal(message); }
-        public void LogFatalFormat(string format, object arg0) { _logger.LogFatalFormat(format, arg0); }
-        public void LogFatalFormat(string format, object arg0, object arg1) { _logger.LogFatalFormat(format, arg0, arg1); }
-        public void LogFatalFormat(string format, params object[] args) { _logger.LogFatalFormat(format, args); }
-        public void LogInfo(string message) { _logger.LogInfo(message); }
-        public void LogInfoFormat(string format, object arg0) { _logger.LogInfoFormat(format, arg0); }
-        public void LogInfoFormat(string format, object arg0, object arg1) { _logger.LogInfoFormat(format, arg0, arg1); }
-        public void LogInfoFormat(string format, params object[] args) { _logger.LogInfoFormat(format, args); }
-        public void LogWarn(string message) { _logger.LogWarn(message); }
-        public void LogWarnFormat(string format, object arg0) { _logger.LogWarnFormat(format, arg0); }
-        public void LogWarnFormat(string format, object arg0, object arg1) { _logger.LogWarnFormat(format, arg0, arg1); }
-        public void LogWarnFormat(string format, params object[] args) { _logger.LogWarnFormat(format, args); }
+        public void LogDebug(string message)
+        {
+            _logger.LogDebug(message);
+        }
 
-        public bool IsDebugEnabled { get { return _logger.IsDebugEnabled; } }
-        public bool IsInfoEnabled { get { return _logger.IsInfoEnabled; } }
-        public bool IsWarnEnabled { get { return _logger.IsWarnEnabled; } }
-        public bool IsErrorEnabled { get { return _logger.IsErrorEnabled; } }
-        public bool IsFatalEnabled { get { return _logger.IsFatalEnabled; } }
+        public void LogDebugFormat(string format, object arg0)
+        {
+            _logger.LogDebugFormat(format, arg0);
+        }
+
+        public void LogDebugFormat(string format, object arg0, object arg1)
+        {
+            _logger.LogDebugFormat(format, arg0, arg1);
+        }
+
+        public void LogDebugFormat(string format, params object[] args)
+        {
+            _logger.LogDebugFormat(format, args);
+        }
+
+        public void LogError(string message)
+        {
+            _logger.LogError(message);
+        }
+
+        public void LogErrorFormat(string format, object arg0)
+        {
+            _logger.LogErrorFormat(format, arg0);
+        }
+
+        public void LogErrorFormat(string format, object arg0, object arg1)
+        {
+            _logger.LogErrorFormat(format, arg0, arg1);
+        }
+
+        public void LogErrorFormat(string format, params object[] args)
+        {
+            _logger.LogErrorFormat(format, args);
+        }
+
+        public void LogFatal(string message)
+        {
+            _logger.LogFatal(message);
+        }
+
+        public void LogFatalFormat(string format, object arg0)
+        {
+            _logger.LogFatalFormat(format, arg0);
+        }
+
+        public void LogFatalFormat(string format, object arg0, object arg1)
+        {
+            _logger.LogFatalFormat(format, arg0, arg1);
+        }
+
+        public void LogFatalFormat(string format, params object[] args)
+        {
+            _logger.LogFatalFormat(format, args);
+        }
+
+        public void LogInfo(string message)
+        {
+            _logger.LogInfo(message);
+        }
+
+        public void LogInfoFormat(string format, object arg0)
+        {
+            _logger.LogInfoFormat(format, arg0);
+        }
+
+        public void LogInfoFormat(string format, object arg0, object arg1)
+        {
+            _logger.LogInfoFormat(format, arg0, arg1);
+        }
+
+        public void LogInfoFormat(string format, params object[] args)
+        {
+            _logger.LogInfoFormat(format, args);
+        }
+
+        public void LogWarn(string message)
+        {
+            _logger.LogWarn(message);
+        }
+
+        public void LogWarnFormat(string format, object arg0)
+        {
+            _logger.LogWarnFormat(format, arg0);
+        }
+
+        public void LogWarnFormat(string format, object arg0, object arg1)
+        {
+            _logger.LogWarnFormat(format, arg0, arg1);
+        }
+
+        public void LogWarnFormat(string format, params object[] args)
+        {
+            _logger.LogWarnFormat(format, args);
+        }
+
+        public bool IsDebugEnabled
+        {
+            get { return _logger.IsDebugEnabled; }
+        }
+
+        public bool IsInfoEnabled
+        {
+            get { return _logger.IsInfoEnabled; }
+        }
+
+        public bool IsWarnEnabled
+        {
+            get { return _logger.IsWarnEnabled; }
+        }
+
+        public bool IsErrorEnabled
+        {
+            get { return _logger.IsErrorEnabled; }
+        }
+
+        public bool IsFatalEnabled
+        {
+            get { return _logger.IsFatalEnabled; }
+        }
     }
 }

@@ -62,11 +62,6 @@ namespace Gateway.Publication.AddInAdapters
 
         public ContractToViewAgentInfo(AgentInfo info)
         {
-            if (info == null)
-            {
-                throw new ArgumentNullException("info");
-            }
-
             _info = info;
         }
 

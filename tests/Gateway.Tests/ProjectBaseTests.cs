@@ -91,7 +91,7 @@ namespace Gateway.Tests
 
             public IEnumerable<INotification> GetNotifications(string name)
             {
-                lock (Stored) return Stored.Where(n => n.Name == name).ToList();
+                lock (Stored) return Stored.Where(n => ((Item)n).Name == name).ToList();
             }
 
             public void RemoveNotification(INotification notification)
@@ -114,7 +114,6 @@ namespace Gateway.Tests
 
             public Sender(INotificationService service) : base(service, "queue")
             {
-                RetryDelay = TimeSpan.FromMilliseconds(20);
             }
 
             protected override void SendNotification(string notification)

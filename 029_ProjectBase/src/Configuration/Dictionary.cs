@@ -2,7 +2,6 @@ namespace ProjectBase.Configuration
 {
     using System;
     using System.Collections.Generic;
-    using System.Runtime.Serialization;
     using System.Xml;
     using System.Xml.Schema;
     using System.Xml.Serialization;
@@ -20,11 +19,6 @@ namespace ProjectBase.Configuration
 
         public Dictionary(IDictionary<string, string> dictionary)
             : base(dictionary)
-        {
-        }
-
-        protected Dictionary(SerializationInfo info, StreamingContext context)
-            : base(info, context)
         {
         }
 

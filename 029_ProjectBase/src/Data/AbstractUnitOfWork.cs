@@ -13,7 +13,7 @@ namespace ProjectBase.Data.EntityFramework
     /// Groups the changes of repositories sharing one ObjectContext: Commit stores them, Dispose
     /// without Commit keeps nothing. Entities committed are marked Persisted, or Deleted.
     /// </summary>
-    public abstract class AbstractUnitOfWork : ITransactionalUnitOfWork
+    public abstract class AbstractUnitOfWork : IDisposable
     {
         private readonly ObjectContext _objectContext;
         private readonly BitFactoryLoggerAdapter _logger;
@@ -22,11 +22,6 @@ namespace ProjectBase.Data.EntityFramework
 
         protected AbstractUnitOfWork(ObjectContext objectContext, bool beginTransaction, BitFactoryLoggerAdapter logger)
         {
-            if (objectContext == null)
-            {
-                throw new ArgumentNullException("objectContext");
-            }
-
             _objectContext = objectContext;
             _logger = logger;
             if (beginTransaction)
@@ -35,21 +30,11 @@ namespace ProjectBase.Data.EntityFramework
             }
         }
 
-        protected ObjectContext ObjectContext
-        {
-            get { return _objectContext; }
-        }
-
         /// <summary>
         /// Opens a transaction that Commit commits; reads and writes of this unit of work run in it.
         /// </summary>
         public void BeginTransaction()
         {
-            if (_transaction != null)
-            {
-                throw new InvalidOperationException("A transaction is already open.");
-            }
-
             try
             {
                 _objectContext.Connection.Open();
@@ -85,11 +70,6 @@ namespace ProjectBase.Data.EntityFramework
             catch (OptimisticConcurrencyException e)
             {
                 throw new ConcurrencyException("No row was found to update or delete.", e);
-            }
-            catch (UpdateException e)
-            {
-                _logger.LogError("The changes could not be stored.", e);
-                throw new DataException("The changes could not be stored.", e);
             }
 
             changed.ForEach(c => c.Entity.ChangeState(c.State));

@@ -18,11 +18,6 @@ namespace ProjectBase.Data.EntityFramework.Repository
 
         public BaseRepository(ObjectContext objectContext, MergeOption mergeOption)
         {
-            if (objectContext == null)
-            {
-                throw new ArgumentNullException("objectContext");
-            }
-
             _objectContext = objectContext;
             _mergeOption = mergeOption;
         }

@@ -1,6 +1,5 @@
 namespace ProjectBase.Tools.Logging.BitFactory
 {
-    using System;
     using ProjectBase.Tools.Logging.Wrapper;
 
     /// <summary>
@@ -12,22 +11,12 @@ namespace ProjectBase.Tools.Logging.BitFactory
 
         public BitFactoryLoggerAdapter(ILogger logger)
         {
-            if (logger == null)
-            {
-                throw new ArgumentNullException("logger");
-            }
-
             _logger = logger;
         }
 
         public void LogDebug(string message)
         {
             _logger.LogDebug(message);
-        }
-
-        public void LogError(string message, Exception exception)
-        {
-            _logger.LogErrorFormat("{0}{1}{2}", message, Environment.NewLine, exception);
         }
     }
 }

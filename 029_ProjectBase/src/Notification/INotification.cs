@@ -8,8 +8,6 @@ namespace ProjectBase.Notification
     /// </summary>
     public interface INotification
     {
-        string Name { get; set; }
-
         object NotificationObject { get; set; }
     }
 

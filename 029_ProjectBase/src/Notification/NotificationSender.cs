@@ -15,6 +15,11 @@ namespace ProjectBase.Notification
     {
         private static readonly ILogger Logger = LoggerHelper.GetLogger(typeof(NotificationSender<TNotification, TService>));
 
+        /// <summary>
+        /// How long the worker waits before it tries a failed operation again.
+        /// </summary>
+        private static readonly TimeSpan RetryDelay = TimeSpan.FromSeconds(1);
+
         private readonly TService _service;
         private readonly string _name;
         private readonly Queue<INotification> _queue = new Queue<INotification>();
@@ -25,15 +30,9 @@ namespace ProjectBase.Notification
         {
             _service = service;
             _name = name;
-            RetryDelay = TimeSpan.FromSeconds(1);
         }
 
         public event EventHandler<CRUDOperationNotificationFailedEventArgs> CRUDOperationNotificationFailed;
-
-        /// <summary>
-        /// How long the worker waits before it tries a failed operation again.
-        /// </summary>
-        public TimeSpan RetryDelay { get; set; }
 
         public void Post(TNotification item)
         {

@@ -14,7 +14,6 @@ namespace ProjectBase.Status
         private static readonly TimeSpan PollInterval = TimeSpan.FromMilliseconds(200);
 
         private readonly EventWaitHandle _event;
-        private readonly Status _status;
         private readonly CancellationTokenSource _disposed = new CancellationTokenSource();
         private Thread _thread;
 
@@ -22,7 +21,6 @@ namespace ProjectBase.Status
         {
             bool createdNew;
             _event = new EventWaitHandle(true, EventResetMode.ManualReset, eventName, out createdNew);
-            _status = status;
         }
 
         public void Start(Action<CancellationToken> onStatus, Action<CancellationToken> onOtherStatus)
