@@ -9,7 +9,7 @@ namespace EntityFramework.PostgreSql
 
     /// <summary>
     /// Maps the model's primitive types to PostgreSQL types: strings to text (varchar(n) when
-    /// bounded), Guid to uuid, Boolean to bool, integers to int2/int4/int8, binary to bytea, DateTime (EF's legacy history check) to timestamp.
+    /// bounded), Guid to uuid, Boolean to bool, integers to int4/int8, binary to bytea, DateTime (EF's legacy history check) to timestamp.
     /// </summary>
     internal sealed class PostgreSqlProviderManifest : DbXmlEnabledProviderManifest
     {
@@ -24,7 +24,7 @@ namespace EntityFramework.PostgreSql
             "<Type Name='bytea' PrimitiveTypeKind='Binary'><FacetDescriptions><MaxLength DefaultValue='1073741823' Constant='true'/>" +
             "<FixedLength DefaultValue='false' Constant='true'/></FacetDescriptions></Type>" +
             "<Type Name='uuid' PrimitiveTypeKind='Guid'/><Type Name='bool' PrimitiveTypeKind='Boolean'/>" +
-            "<Type Name='int2' PrimitiveTypeKind='Int16'/><Type Name='int4' PrimitiveTypeKind='Int32'/><Type Name='int8' PrimitiveTypeKind='Int64'/>" +
+            "<Type Name='int4' PrimitiveTypeKind='Int32'/><Type Name='int8' PrimitiveTypeKind='Int64'/>" +
             "<Type Name='timestamp' PrimitiveTypeKind='DateTime'><FacetDescriptions><Precision Minimum='0' Maximum='6' DefaultValue='6' Constant='false'/></FacetDescriptions></Type>" +
             "</Types></ProviderManifest>";
 
@@ -66,7 +66,6 @@ namespace EntityFramework.PostgreSql
                     return TypeUsage.CreateBinaryTypeUsage(StoreType("bytea"), false);
                 case PrimitiveTypeKind.Guid: return TypeUsage.CreateDefaultTypeUsage(StoreType("uuid"));
                 case PrimitiveTypeKind.Boolean: return TypeUsage.CreateDefaultTypeUsage(StoreType("bool"));
-                case PrimitiveTypeKind.Int16: return TypeUsage.CreateDefaultTypeUsage(StoreType("int2"));
                 case PrimitiveTypeKind.Int32: return TypeUsage.CreateDefaultTypeUsage(StoreType("int4"));
                 case PrimitiveTypeKind.Int64: return TypeUsage.CreateDefaultTypeUsage(StoreType("int8"));
                 case PrimitiveTypeKind.DateTime: return TypeUsage.CreateDefaultTypeUsage(StoreType("timestamp"));

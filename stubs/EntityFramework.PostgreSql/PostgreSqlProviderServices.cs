@@ -50,24 +50,12 @@ namespace EntityFramework.PostgreSql
 
         protected override bool DbDatabaseExists(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
         {
-            if (connection.State == System.Data.ConnectionState.Open)
+            using (var probe = new NpgsqlConnection(connection.ConnectionString))
             {
-                return true;
+                probe.Open();
             }
 
-            try
-            {
-                using (var probe = new NpgsqlConnection(connection.ConnectionString))
-                {
-                    probe.Open();
-                }
-
-                return true;
-            }
-            catch (PostgresException e) when (e.SqlState == "3D000")
-            {
-                return false;
-            }
+            return true;
         }
 
         /// <summary>
@@ -88,11 +76,8 @@ namespace EntityFramework.PostgreSql
                 case PrimitiveTypeKind.String: return NpgsqlDbType.Text;
                 case PrimitiveTypeKind.Guid: return NpgsqlDbType.Uuid;
                 case PrimitiveTypeKind.Boolean: return NpgsqlDbType.Boolean;
-                case PrimitiveTypeKind.Int16: return NpgsqlDbType.Smallint;
-                case PrimitiveTypeKind.Int32: return NpgsqlDbType.Integer;
                 case PrimitiveTypeKind.Int64: return NpgsqlDbType.Bigint;
                 case PrimitiveTypeKind.Binary: return NpgsqlDbType.Bytea;
-                case PrimitiveTypeKind.DateTime: return NpgsqlDbType.Timestamp;
                 default: throw new NotSupportedException("No PostgreSQL type for " + kind + ".");
             }
         }

@@ -18,8 +18,7 @@ namespace EntityFramework.PostgreSql
     internal sealed class SqlGenerator : DbExpressionVisitor<string>
     {
         private readonly NpgsqlCommand _command;
-        private readonly Dictionary<string, string> _aliases = new Dictionary<string, string>();
-        private bool _modification;
+        private string _target;
 
         public SqlGenerator(NpgsqlCommand command)
         {
@@ -35,8 +34,7 @@ namespace EntityFramework.PostgreSql
             }
 
             var modification = (DbModificationCommandTree)tree;
-            _modification = true;
-            _aliases[modification.Target.VariableName] = null;
+            _target = modification.Target.VariableName;
             var table = Table(((DbScanExpression)modification.Target.Expression).Target);
             var insert = tree as DbInsertCommandTree;
             var update = tree as DbUpdateCommandTree;
@@ -44,9 +42,7 @@ namespace EntityFramework.PostgreSql
             if (insert != null)
             {
                 var clauses = insert.SetClauses.Cast<DbSetClause>().ToList();
-                sql = clauses.Count == 0
-                    ? "INSERT INTO " + table + " DEFAULT VALUES"
-                    : "INSERT INTO " + table + " (" + string.Join(", ", clauses.Select(c => c.Property.Accept(this))) +
+                sql = "INSERT INTO " + table + " (" + string.Join(", ", clauses.Select(c => c.Property.Accept(this))) +
                       ") VALUES (" + string.Join(", ", clauses.Select(c => c.Value.Accept(this))) + ")";
                 return sql + Returning(insert.Returning);
             }
@@ -81,31 +77,15 @@ namespace EntityFramework.PostgreSql
                     return "SELECT * FROM " + From(filter.Input) + " WHERE " + filter.Predicate.Accept(this);
                 case DbExpressionKind.Project:
                     var project = (DbProjectExpression)e;
-                    var sort = project.Input.Expression as DbSortExpression;
-                    if (sort != null)
-                    {
-                        // Sort under a projection: one SELECT, so the order reaches the result.
-                        _aliases[project.Input.VariableName] = sort.Input.VariableName;
-                        return "SELECT " + Columns(project.Projection) + " FROM " + From(sort.Input) + OrderBy(sort.SortOrder);
-                    }
-
                     return "SELECT " + Columns(project.Projection) + " FROM " + From(project.Input);
                 case DbExpressionKind.Sort:
                     var sorted = (DbSortExpression)e;
                     return "SELECT * FROM " + From(sorted.Input) + OrderBy(sorted.SortOrder);
-                case DbExpressionKind.Skip:
-                    var skip = (DbSkipExpression)e;
-                    return "SELECT * FROM " + From(skip.Input) + OrderBy(skip.SortOrder) + " OFFSET " + skip.Count.Accept(this);
                 case DbExpressionKind.Limit:
                     var limit = (DbLimitExpression)e;
-                    var inner = limit.Argument.ExpressionKind == DbExpressionKind.Limit
-                        ? "SELECT * FROM (" + Select(limit.Argument) + ") AS \"Limit\""
-                        : Select(limit.Argument);
-                    return inner + " LIMIT " + limit.Limit.Accept(this);
+                    return Select(limit.Argument) + " LIMIT " + limit.Limit.Accept(this);
                 case DbExpressionKind.GroupBy:
                     return GroupBy((DbGroupByExpression)e);
-                case DbExpressionKind.NewInstance:
-                    return string.Join(" UNION ALL ", ((DbNewInstanceExpression)e).Arguments.Select(a => "SELECT " + a.Accept(this) + " AS \"X\""));
                 default:
                     throw new NotSupportedException("Query expression " + e.ExpressionKind + " is not supported.");
             }
@@ -113,12 +93,9 @@ namespace EntityFramework.PostgreSql
 
         private string GroupBy(DbGroupByExpression e)
         {
-            _aliases[e.Input.GroupVariableName] = e.Input.VariableName;
             var names = ((RowType)((CollectionType)e.ResultType.EdmType).TypeUsage.EdmType).Properties.Select(p => Quote(p.Name)).ToList();
-            var keys = e.Keys.Select(k => k.Accept(this)).ToList();
-            var columns = keys.Concat(e.Aggregates.Select(Aggregate)).Select((c, i) => c + " AS " + names[i]);
-            return "SELECT " + string.Join(", ", columns) + " FROM " + From(e.Input.VariableName, e.Input.Expression) +
-                   (keys.Count == 0 ? string.Empty : " GROUP BY " + string.Join(", ", keys));
+            var columns = e.Aggregates.Select(Aggregate).Select((c, i) => c + " AS " + names[i]);
+            return "SELECT " + string.Join(", ", columns) + " FROM " + From(e.Input.VariableName, e.Input.Expression);
         }
 
         private string Aggregate(DbAggregate aggregate)
@@ -129,15 +106,9 @@ namespace EntityFramework.PostgreSql
                 throw new NotSupportedException("Aggregate " + aggregate.GetType().Name + " is not supported.");
             }
 
-            var argument = (function.Distinct ? "DISTINCT " : string.Empty) + function.Arguments[0].Accept(this);
             switch (function.Function.Name)
             {
-                case "Count": return "CAST(COUNT(" + argument + ") AS int4)";
-                case "BigCount": return "COUNT(" + argument + ")";
-                case "Max":
-                case "Min":
-                case "Sum":
-                    return function.Function.Name.ToUpperInvariant() + "(" + argument + ")";
+                case "Count": return "CAST(COUNT(" + function.Arguments[0].Accept(this) + ") AS int4)";
                 default: throw new NotSupportedException("Aggregate " + function.Function.Name + " is not supported.");
             }
         }
@@ -160,12 +131,7 @@ namespace EntityFramework.PostgreSql
 
         private string Columns(DbExpression projection)
         {
-            var row = projection as DbNewInstanceExpression;
-            if (row == null || !(row.ResultType.EdmType is RowType))
-            {
-                return projection.Accept(this) + " AS \"X\"";
-            }
-
+            var row = (DbNewInstanceExpression)projection;
             var properties = ((RowType)row.ResultType.EdmType).Properties;
             return string.Join(", ", row.Arguments.Select((a, i) => a.Accept(this) + " AS " + Quote(properties[i].Name)));
         }
@@ -173,7 +139,7 @@ namespace EntityFramework.PostgreSql
         private static string Table(EntitySetBase set)
         {
             var entitySet = (EntitySet)set;
-            return Quote(entitySet.Schema ?? "dbo") + "." + Quote(entitySet.Table ?? entitySet.Name);
+            return Quote(entitySet.Schema) + "." + Quote(entitySet.Table ?? entitySet.Name);
         }
 
         internal static string Quote(string name)
@@ -186,11 +152,6 @@ namespace EntityFramework.PostgreSql
         /// </summary>
         internal static string Literal(object value)
         {
-            if (value == null)
-            {
-                return "NULL";
-            }
-
             if (value is bool)
             {
                 return (bool)value ? "TRUE" : "FALSE";
@@ -199,11 +160,6 @@ namespace EntityFramework.PostgreSql
             if (value is byte[])
             {
                 return "decode('" + BitConverter.ToString((byte[])value).Replace("-", string.Empty) + "', 'hex')";
-            }
-
-            if (value is Guid)
-            {
-                return "'" + value + "'::uuid";
             }
 
             if (value is string)
@@ -222,7 +178,7 @@ namespace EntityFramework.PostgreSql
         public override string Visit(DbConstantExpression expression)
         {
             var value = expression.Value;
-            if (_command == null || (!_modification && (value is bool || value is int || value is long || value is short)))
+            if (_command == null || (_target == null && (value is bool || value is int || value is long || value is short)))
             {
                 return Literal(value);
             }
@@ -239,8 +195,7 @@ namespace EntityFramework.PostgreSql
 
         public override string Visit(DbVariableReferenceExpression expression)
         {
-            string alias;
-            return Quote(_aliases.TryGetValue(expression.VariableName, out alias) ? alias : expression.VariableName);
+            return Quote(expression.VariableName);
         }
 
         public override string Visit(DbParameterReferenceExpression expression)
@@ -251,8 +206,7 @@ namespace EntityFramework.PostgreSql
         public override string Visit(DbPropertyExpression expression)
         {
             var variable = expression.Instance as DbVariableReferenceExpression;
-            string alias;
-            if (variable != null && _aliases.TryGetValue(variable.VariableName, out alias) && alias == null)
+            if (variable != null && variable.VariableName == _target)
             {
                 return Quote(expression.Property.Name);
             }
@@ -262,18 +216,12 @@ namespace EntityFramework.PostgreSql
 
         public override string Visit(DbComparisonExpression expression)
         {
-            string op;
-            switch (expression.ExpressionKind)
+            if (expression.ExpressionKind != DbExpressionKind.Equals)
             {
-                case DbExpressionKind.Equals: op = " = "; break;
-                case DbExpressionKind.NotEquals: op = " <> "; break;
-                case DbExpressionKind.LessThan: op = " < "; break;
-                case DbExpressionKind.LessThanOrEquals: op = " <= "; break;
-                case DbExpressionKind.GreaterThan: op = " > "; break;
-                default: op = " >= "; break;
+                return Visit((DbExpression)expression);
             }
 
-            return "(" + expression.Left.Accept(this) + op + expression.Right.Accept(this) + ")";
+            return "(" + expression.Left.Accept(this) + " = " + expression.Right.Accept(this) + ")";
         }
 
         public override string Visit(DbAndExpression expression)
@@ -286,37 +234,16 @@ namespace EntityFramework.PostgreSql
             return "(" + expression.Left.Accept(this) + " OR " + expression.Right.Accept(this) + ")";
         }
 
-        public override string Visit(DbNotExpression expression)
-        {
-            return "(NOT " + expression.Argument.Accept(this) + ")";
-        }
-
         public override string Visit(DbIsNullExpression expression)
         {
             return "(" + expression.Argument.Accept(this) + " IS NULL)";
         }
 
-        public override string Visit(DbCaseExpression expression)
-        {
-            var whens = expression.When.Select((w, i) => " WHEN " + w.Accept(this) + " THEN " + expression.Then[i].Accept(this));
-            return "CASE" + string.Concat(whens) + " ELSE " + expression.Else.Accept(this) + " END";
-        }
-
-        public override string Visit(DbCastExpression expression)
-        {
-            return "CAST(" + expression.Argument.Accept(this) + " AS " + expression.ResultType.EdmType.Name + ")";
-        }
-
-        public override string Visit(DbIsEmptyExpression expression)
-        {
-            return "(NOT EXISTS (" + Select(expression.Argument) + "))";
-        }
-
-        public override string Visit(DbElementExpression expression)
-        {
-            return "(" + Select(expression.Argument) + ")";
-        }
-
+        public override string Visit(DbNotExpression expression) { return Visit((DbExpression)expression); }
+        public override string Visit(DbCaseExpression expression) { return Visit((DbExpression)expression); }
+        public override string Visit(DbCastExpression expression) { return Visit((DbExpression)expression); }
+        public override string Visit(DbIsEmptyExpression expression) { return Visit((DbExpression)expression); }
+        public override string Visit(DbElementExpression expression) { return Visit((DbExpression)expression); }
         public override string Visit(DbScanExpression expression) { return Visit((DbExpression)expression); }
         public override string Visit(DbFilterExpression expression) { return Visit((DbExpression)expression); }
         public override string Visit(DbProjectExpression expression) { return Visit((DbExpression)expression); }

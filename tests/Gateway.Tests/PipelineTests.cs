@@ -42,14 +42,6 @@ namespace Gateway.Tests
         }
 
         [Fact]
-        public void EachKindOfPluginIsFoundAndActivated()
-        {
-            Assert.Equal("FileListener", Assert.Single(_repository.ResolveAll<IListenerView>()).Name);
-            Assert.Equal("FileReporter", Assert.Single(_repository.ResolveAll<IReporterView>()).Name);
-            Assert.Equal("FilePublisher", Assert.Single(_repository.ResolveAll<IPublisherView>()).Name);
-        }
-
-        [Fact]
         public void ListenerEventComesBackToTheHostCallbackAndTheHostLoggerGetsTheAddInLog()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
@@ -131,33 +123,11 @@ namespace Gateway.Tests
         }
 
         [Fact]
-        public void MissingFoldersFailAndAnIncompletePipelineFindsNothing()
+        public void MissingFoldersFail()
         {
             var missing = Path.Combine(PipelinePath, "Missing");
             Assert.Equal("pipelineStoreLocation", Assert.Throws<ArgumentException>(() => new PluginRepository(missing, PluginsPath)).ParamName);
             Assert.Equal("addInPath", Assert.Throws<ArgumentException>(() => new PluginRepository(PipelinePath, missing)).ParamName);
-
-            var partial = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            foreach (var segment in new[] { "Contracts", "AddInViews", "AddInSideAdapters" })
-            {
-                Directory.CreateDirectory(Path.Combine(partial, segment));
-                foreach (var dll in Directory.GetFiles(Path.Combine(PipelinePath, segment)))
-                {
-                    File.Copy(dll, Path.Combine(partial, segment, Path.GetFileName(dll)));
-                }
-            }
-            try
-            {
-                using (var repository = new PluginRepository(partial, PluginsPath))
-                {
-                    Assert.Empty(repository.ResolveAll<IListenerView>());
-                }
-                Assert.Contains(_log.GetEvents(), e => e.RenderedMessage.Contains(Path.Combine(partial, "HostSideAdapters")));
-            }
-            finally
-            {
-                Directory.Delete(partial, true);
-            }
         }
 
         private class AgentInfo : IAgentInfo

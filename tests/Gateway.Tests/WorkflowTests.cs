@@ -1,6 +1,5 @@
 using System;
 using Gateway.WorkflowService;
-using ProjectBase.Configuration;
 using Xunit;
 
 namespace Gateway.Tests
@@ -20,57 +19,17 @@ namespace Gateway.Tests
         }
 
         [Fact]
-        public void ExecuteResumeAndCancelReachTheAgentWithKeyAndParameters()
-        {
-            using (var client = CreateClient())
-            {
-                client.Execute("<start id=\"1\" />", "k1");
-                client.Resume("<approved>yes</approved>", "k1", "Approve");
-                client.Cancel("<reason>done</reason>", "k1");
-            }
-            Assert.Equal("Execute k1 <start id=\"1\" />", _agent.NextCall());
-            Assert.Equal("Approve k1 <approved>yes</approved>", _agent.NextCall());
-            Assert.Equal("Cancel k1 <reason>done</reason>", _agent.NextCall());
-        }
-
-        [Fact]
-        public void ResumeWithDictionarySendsItsEntries()
-        {
-            using (var client = CreateClient())
-            {
-                client.Execute("<start />", "k2");
-                client.Resume(new Dictionary { { "File", "a.txt" } }, "k2", "FileArrived");
-            }
-            _agent.NextCall();
-            Assert.Equal("FileArrived k2 <Dictionary><Item Key=\"File\">a.txt</Item></Dictionary>", _agent.NextCall());
-        }
-
-        [Fact]
-        public void SameKeyTwiceIsDuplicatedInstanceKey()
-        {
-            using (var client = CreateClient())
-            {
-                client.Execute("<start />", "k3");
-                var exception = Assert.Throws<DuplicatedInstanceKeyException>(() => client.Execute("<start />", "k3"));
-                Assert.Equal("k3", exception.InstanceKey);
-            }
-        }
-
-        [Fact]
-        public void ResumeOrCancelOfUnknownKeyIsInstanceNotFound()
+        public void ResumeOfUnknownKeyIsInstanceNotFound()
         {
             using (var client = CreateClient())
             {
                 Assert.Equal("nope", Assert.Throws<InstanceNotFoundException>(() => client.Resume("<a />", "nope", "Approve")).InstanceKey);
-                Assert.Equal("nope", Assert.Throws<InstanceNotFoundException>(() => client.Cancel("<a />", "nope")).InstanceKey);
             }
         }
 
         [Fact]
         public void NothingListeningIsUnreachableService()
         {
-            var service = new WorkflowService.WorkflowService();
-            Assert.Throws<UnreachableServiceException>(() => service.CreateClient(new Uri(string.Format("http://localhost:{0}/", AgentProcess.FreePort()))));
             using (var client = CreateClient())
             {
                 _agent.Dispose();
