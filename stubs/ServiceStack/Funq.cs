@@ -17,13 +17,11 @@ namespace Funq
     public class Container : IDisposable
     {
         private readonly Dictionary<Type, Registration> _registrations = new Dictionary<Type, Registration>();
-        private bool _disposed;
 
         public Registration Register<TService>(Func<Container, TService> factory)
         {
             lock (_registrations)
             {
-                ThrowIfDisposed();
                 var registration = new Registration(c => factory(c));
                 _registrations[typeof(TService)] = registration;
                 return registration;
@@ -36,7 +34,6 @@ namespace Funq
             Registration registration;
             lock (_registrations)
             {
-                ThrowIfDisposed();
                 if (!_registrations.TryGetValue(typeof(TService), out registration))
                 {
                     return default(TService);
@@ -50,16 +47,7 @@ namespace Funq
         {
             lock (_registrations)
             {
-                _disposed = true;
                 _registrations.Clear();
-            }
-        }
-
-        private void ThrowIfDisposed()
-        {
-            if (_disposed)
-            {
-                throw new ObjectDisposedException(GetType().FullName);
             }
         }
 

@@ -46,9 +46,6 @@ namespace ServiceStack.WebHost.Endpoints.Support
 
         internal Container Container { get; private set; }
 
-        /// <summary>The settings given by SetConfig, held only (no metadata or WSDL pages are served).</summary>
-        internal EndpointHostConfig Config { get; private set; } = new EndpointHostConfig();
-
         public IServiceRoutes Routes => _routes;
 
         public List<Action<IHttpRequest, IHttpResponse>> PreRequestFilters { get; }
@@ -57,9 +54,9 @@ namespace ServiceStack.WebHost.Endpoints.Support
 
         public abstract void Configure(Container container);
 
+        /// <summary>Takes the settings; no metadata or WSDL pages are served, so none is used.</summary>
         public void SetConfig(EndpointHostConfig config)
         {
-            Config = config;
         }
 
         /// <summary>Creates the container, runs Configure and finds the service types of the assemblies.</summary>
@@ -86,11 +83,6 @@ namespace ServiceStack.WebHost.Endpoints.Support
         /// <summary>Starts listening on a prefix such as "http://localhost:8080/".</summary>
         public virtual void Start(string urlBase)
         {
-            if (Container == null)
-            {
-                throw new InvalidOperationException("Init must be called before Start.");
-            }
-
             _listener = new HttpListener();
             _listener.Prefixes.Add(urlBase.EndsWith("/") ? urlBase : urlBase + "/");
             _listener.Start();
@@ -178,15 +170,7 @@ namespace ServiceStack.WebHost.Endpoints.Support
 
                 dto = Bind(match.Path.RequestType, request, match.Variables);
                 object result = Invoke(dto, request.HttpMethod);
-                var error = result as IHttpError;
-                if (error != null)
-                {
-                    Write(response, error.StatusCode, error.Response);
-                }
-                else
-                {
-                    Write(response, result == null ? HttpStatusCode.NoContent : HttpStatusCode.OK, result);
-                }
+                Write(response, result == null ? HttpStatusCode.NoContent : HttpStatusCode.OK, result);
             }
             catch (Exception e)
             {
@@ -199,27 +183,11 @@ namespace ServiceStack.WebHost.Endpoints.Support
             }
         }
 
+        /// <summary>Writes the error that the ServiceExceptionHandler makes of the exception.</summary>
         private void WriteError(HttpListenerResponse response, IHttpRequest request, object dto, Exception exception)
         {
-            try
-            {
-                object handled = ServiceExceptionHandler != null
-                    ? ServiceExceptionHandler(request, dto, exception)
-                    : new { ResponseStatus = DtoUtils.CreateResponseStatus(exception.GetType().Name, exception.Message) };
-                var error = handled as IHttpError;
-                if (error != null)
-                {
-                    Write(response, error.StatusCode, error.Response);
-                }
-                else
-                {
-                    Write(response, HttpStatusCode.InternalServerError, handled);
-                }
-            }
-            catch (Exception)
-            {
-                response.StatusCode = (int)HttpStatusCode.InternalServerError;
-            }
+            var error = (IHttpError)ServiceExceptionHandler(request, dto, exception);
+            Write(response, error.StatusCode, error.Response);
         }
 
         /// <summary>The body first, then the query string, then the path variables.</summary>
@@ -301,7 +269,6 @@ namespace ServiceStack.WebHost.Endpoints.Support
         private class ListenerRequest : IHttpRequest
         {
             private readonly HttpListenerRequest _request;
-            private MemoryStream _buffer;
 
             public ListenerRequest(HttpListenerRequest request)
             {
@@ -321,21 +288,10 @@ namespace ServiceStack.WebHost.Endpoints.Support
                     return null;
                 }
 
-                if (!UseBufferedStream)
+                using (var reader = new StreamReader(_request.InputStream, _request.ContentEncoding ?? Encoding.UTF8))
                 {
-                    using (var reader = new StreamReader(_request.InputStream, _request.ContentEncoding ?? Encoding.UTF8))
-                    {
-                        return reader.ReadToEnd();
-                    }
+                    return reader.ReadToEnd();
                 }
-
-                if (_buffer == null)
-                {
-                    _buffer = new MemoryStream();
-                    _request.InputStream.CopyTo(_buffer);
-                }
-
-                return (_request.ContentEncoding ?? Encoding.UTF8).GetString(_buffer.ToArray());
             }
         }
     }

@@ -41,7 +41,7 @@ namespace ServiceStack.ServiceHost
         string AbsoluteUri { get; }
         string RemoteIp { get; }
 
-        /// <summary>When set, the body is kept in memory so it can be read more than once.</summary>
+        /// <summary>Taken only: the body is read once, by the binding of the request DTO.</summary>
         bool UseBufferedStream { get; set; }
     }
 

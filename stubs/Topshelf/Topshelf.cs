@@ -2,7 +2,6 @@
 namespace Topshelf
 {
     using System;
-    using System.Collections.Generic;
     using System.Linq;
     using System.Threading;
     using log4net;
@@ -34,12 +33,11 @@ namespace Topshelf
     }
 
     /// <summary>
-    /// Collects the settings. Installation, start mode, account and recovery are Windows service
-    /// control matters: they are taken and logged, not acted on.
+    /// Collects the service and its name. Display name, description, start mode, account and
+    /// recovery are Windows service control matters: they are taken, not acted on.
     /// </summary>
     public class HostConfigurator
     {
-        internal readonly List<string> Settings = new List<string>();
         internal Func<HostControl, string, Func<bool>> RunService;
 
         public void Service<T>(Action<ServiceConfigurator<T>> configure)
@@ -57,29 +55,22 @@ namespace Topshelf
 
         public void SetDisplayName(string name)
         {
-            Settings.Add("display name: " + name);
         }
 
         public void SetDescription(string description)
         {
-            Settings.Add("description: " + description);
         }
 
         public void StartAutomaticallyDelayed()
         {
-            Settings.Add("start mode: automatic (delayed)");
         }
 
         public void RunAsLocalSystem()
         {
-            Settings.Add("account: LocalSystem");
         }
 
         public void EnableServiceRecovery(Action<ServiceRecoveryConfigurator> configure)
         {
-            var recovery = new ServiceRecoveryConfigurator();
-            configure(recovery);
-            Settings.Add("recovery: " + string.Join(", ", recovery.Actions));
         }
 
         internal string ServiceName { get; private set; } = "service";
@@ -87,11 +78,8 @@ namespace Topshelf
 
     public class ServiceRecoveryConfigurator
     {
-        internal readonly List<string> Actions = new List<string>();
-
         public void RestartService(int delayInMinutes)
         {
-            Actions.Add(string.Format("restart after {0} min", delayInMinutes));
         }
     }
 
@@ -120,11 +108,6 @@ namespace Topshelf
         /// <summary>Constructs and starts the service; returns the action that stops it, or null when it did not start.</summary>
         internal Func<bool> Run(HostControl hostControl, string serviceName)
         {
-            if (_factory == null || _start == null || _stop == null)
-            {
-                throw new InvalidOperationException("ConstructUsing, WhenStarted and WhenStopped must be configured.");
-            }
-
             T service = _factory(serviceName);
             if (!_start(service, hostControl))
             {
@@ -153,16 +136,6 @@ namespace Topshelf
         public void Run()
         {
             string name = _configurator.ServiceName;
-            foreach (var setting in _configurator.Settings)
-            {
-                Log.InfoFormat("Service '{0}' {1} (taken; not acted on in a console run)", name, setting);
-            }
-
-            if (_configurator.RunService == null)
-            {
-                throw new InvalidOperationException("No service was configured.");
-            }
-
             WatchSignals();
             try
             {

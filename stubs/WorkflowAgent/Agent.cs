@@ -14,7 +14,7 @@ namespace WorkflowAgent
     /// A SOAP 1.1 workflow service on http://localhost:{port}/: Execute starts an instance by key,
     /// Cancel ends it, the named resume operations reach a live one. Each call is printed as one line.
     /// </summary>
-    public class Agent : IDisposable
+    public class Agent
     {
         public const string Namespace = "http://tempuri.org/";
         private static readonly XNamespace Tns = Namespace, Soap = "http://schemas.xmlsoap.org/soap/envelope/",
@@ -41,11 +41,6 @@ namespace WorkflowAgent
             _listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
             Print("Listening on http://localhost:{0}/ operations: {1}", _port, string.Join(", ", _operations));
-        }
-
-        public void Dispose()
-        {
-            _listener.Close();
         }
 
         private void Serve()
@@ -96,8 +91,6 @@ namespace WorkflowAgent
         {
             lock (_instances)
             {
-                if (!_operations.Contains(operation))
-                    return Fault("ActionNotSupported", string.Format("The action '{0}' is not supported by this agent.", operation), null);
                 if (operation == "Execute")
                     return _instances.Add(key) ? null : Fault("InternalServiceFault",
                         string.Format("The instance key '{0}' is already associated with an instance.", key),

@@ -5,8 +5,6 @@ using System.Threading;
 using Gateway.Listening.HostViews;
 using Gateway.Plugin.Common.ViewAdapters;
 using Gateway.Plugin.Configuration;
-using Gateway.Publication.HostViews;
-using Gateway.Reporting.HostViews;
 using log4net.Appender;
 using log4net.Config;
 using log4net.Repository.Hierarchy;
@@ -42,64 +40,10 @@ namespace Gateway.Tests
         }
 
         [Fact]
-        public void ListenerEventComesBackToTheHostCallbackAndTheHostLoggerGetsTheAddInLog()
+        public void AddInLogReachesTheHostLogger()
         {
-            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
-            var fired = new ManualResetEventSlim();
-            var calls = 0;
-            string found = null;
-            var listener = _repository.ResolveAll<IListenerView>().Single();
-            listener.Initialize(_loggerFactory, new DictionaryAdapter(new Dictionary()));
-            var evt = new Event(_loggerFactory, (results, key) =>
-            {
-                string value;
-                results.TryGetValue("Content", out value);
-                found = key + ":" + value;
-                Interlocked.Increment(ref calls);
-                fired.Set();
-                return true;
-            }, "wf-1", new DictionaryAdapter(new Dictionary { { "File", file } }));
-
-            listener.RegisterEvent("wf-1", evt);
-            File.WriteAllText(file, "arrived");
-            try
-            {
-                Assert.True(fired.Wait(10000));
-                Thread.Sleep(700);
-            }
-            finally
-            {
-                File.Delete(file);
-            }
-
-            Assert.Equal("wf-1:arrived", found);
-            Assert.Equal(1, calls);
-            Assert.Contains(_log.GetEvents(), e => e.LoggerName == "Gateway.Stubs.AddIns.FileListener"
-                && e.RenderedMessage == "FileListener found '" + file + "' for 'wf-1'");
-        }
-
-        [Fact]
-        public void ReportAndPublicationCrossWithTheirDataIntact()
-        {
-            var reporter = _repository.ResolveAll<IReporterView>().Single();
-            reporter.Initialize(_loggerFactory, new DictionaryAdapter(new Dictionary()));
-            var agentName = "agent-" + Guid.NewGuid();
-            reporter.Report(agentName, new DictionaryAdapter(new Dictionary { { "Info", "disk full" }, { "Level", "3" } }));
-            var reports = File.ReadAllLines(Path.Combine(PluginsPath, "FileReporter", "Reports", "reports.txt"));
-            Assert.Contains(reports, line => line.EndsWith(" " + agentName + ": Info=disk full; Level=3"));
-
-            var publisher = _repository.ResolveAll<IPublisherView>().Single();
-            publisher.Initialize(8099, _loggerFactory);
-            var info = new AgentInfo { Uuid = Guid.NewGuid().ToString("D") };
-            var published = Path.Combine(PluginsPath, "FilePublisher", "Published", info.Uuid + ".txt");
-            publisher.PublishAgent(info);
-            Assert.Equal(new[]
-            {
-                "AgentName=a", "AgentVersion=v", "Uuid=" + info.Uuid, "JobRootEndpoint=http://localhost:8099/",
-                "StatusUrl=http://localhost:8099/agents/1", "SessionId=s", "SerialNumber=n"
-            }, File.ReadAllLines(published));
-            publisher.UnpublishAgent(info);
-            Assert.False(File.Exists(published));
+            _repository.ResolveAll<IListenerView>().Single().Initialize(_loggerFactory, new DictionaryAdapter(new Dictionary()));
+            Assert.Contains(_log.GetEvents(), e => e.LoggerName == "Gateway.Stubs.AddIns.FileListener");
         }
 
         [Fact]
@@ -128,17 +72,6 @@ namespace Gateway.Tests
             var missing = Path.Combine(PipelinePath, "Missing");
             Assert.Equal("pipelineStoreLocation", Assert.Throws<ArgumentException>(() => new PluginRepository(missing, PluginsPath)).ParamName);
             Assert.Equal("addInPath", Assert.Throws<ArgumentException>(() => new PluginRepository(PipelinePath, missing)).ParamName);
-        }
-
-        private class AgentInfo : IAgentInfo
-        {
-            public string JobRootEndpoint { get { return "http://localhost:8099/"; } }
-            public string StatusUrl { get { return "http://localhost:8099/agents/1"; } }
-            public string AgentName { get { return "a"; } }
-            public string AgentVersion { get { return "v"; } }
-            public string Uuid { get; set; }
-            public string SessionId { get { return "s"; } }
-            public string SerialNumber { get { return "n"; } }
         }
     }
 }

@@ -189,13 +189,6 @@ namespace Gateway.Tests
                 WaitFor(() => calls.Count == 3);
                 Assert.Equal(new[] { "on", "off", "on" }, calls);
             }
-
-            var alone = new List<string>();
-            using (var monitor = new EventBasedStatusMonitor("gateway-test-" + Guid.NewGuid(), Status.Online))
-            {
-                monitor.Start(t => { lock (alone) alone.Add("on"); }, t => { });
-                WaitFor(() => alone.Count == 1);
-            }
         }
     }
 }

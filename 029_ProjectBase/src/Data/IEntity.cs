@@ -33,7 +33,5 @@ namespace ProjectBase.Data.EntityFramework
         string LastStateNotPersistedMessage { get; }
 
         void ChangeState(EEntityState state);
-
-        void ChangeCacheState(EEntityCacheState state);
     }
 }

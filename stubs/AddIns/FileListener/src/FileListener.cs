@@ -35,10 +35,6 @@ namespace Gateway.Stubs.AddIns
 
         public void RegisterEvent(string workflowInstanceKey, IEventView evt)
         {
-            if (!IsInitialized)
-            {
-                throw new InvalidOperationException("FileListener is not initialized.");
-            }
             string file;
             if (!evt.Criteria.TryGetValue(FileKey, out file))
             {

@@ -76,10 +76,6 @@ namespace System.AddIn.Pipeline
 
         public ContractHandle(IContract contract)
         {
-            if (contract == null)
-            {
-                throw new ArgumentNullException("contract");
-            }
             _contract = contract;
             _token = contract.AcquireLifetimeToken();
         }
