@@ -20,8 +20,7 @@ namespace Gateway.WorkflowService {
 		private readonly global::Workflow.Client.WorkflowClient _workflowClient;
 		private readonly ResumeWorkflowDynamicClient _workflowResumeClient;
 		/// <summary>
-		/// A WebException whose message does not match is swallowed here, leaving both proxies
-		/// null, so later calls fail with NullReferenceException.
+		/// A WebException whose message does not match is rethrown as it is.
 		/// </summary>
 		public WorkflowClient(Uri uri) {
 			try {
@@ -41,6 +40,7 @@ namespace Gateway.WorkflowService {
 				// runtime will not match.
 				if (exc.Message.StartsWith("There was an error downloading"))
 					throw new UnreachableServiceException(exc);
+				throw;
 			}
 		}
 		/// <summary>
@@ -119,11 +119,13 @@ namespace Gateway.WorkflowService {
 		}
 
 		/// <summary>
-		/// Close can throw if the channel is faulted, and in that case the resume proxy is not
-		/// disposed.
+		/// A faulted channel cannot be closed, so it is aborted instead.
 		/// </summary>
 		public void Dispose() {
-			_workflowClient.Close();
+			if (_workflowClient.State == CommunicationState.Faulted)
+				_workflowClient.Abort();
+			else
+				_workflowClient.Close();
 			_workflowResumeClient.Dispose();
 		}
 

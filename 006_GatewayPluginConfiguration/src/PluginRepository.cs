@@ -195,9 +195,21 @@ namespace Gateway.Plugin.Configuration
                     // is cached as an empty list, so later calls do not search again.
                     var tokens = AddInStore.FindAddIns(type, _pipelineStoreLocation, _addInPath);
                     Logger.LogDebugFormat("Activating {0} addins for type {1}...", tokens.Count, type);
-                    // Each add-in is activated with full trust; one failed activation faults the
-                    // whole task and nothing is cached for the type.
-                    var plugins = tokens.Select(token => token.Activate<T>(AddInSecurityLevel.FullTrust)).ToList();
+                    // Each add-in is activated with full trust; one failed activation shuts down the
+                    // ones already activated, faults the whole task and nothing is cached for the type.
+                    var plugins = new List<T>();
+                    try
+                    {
+                        foreach (var token in tokens)
+                        {
+                            plugins.Add(token.Activate<T>(AddInSecurityLevel.FullTrust));
+                        }
+                    }
+                    catch
+                    {
+                        plugins.ForEach(plugin => TryShutdownAddin(plugin));
+                        throw;
+                    }
                     Logger.LogDebugFormat("Addins for type {0} activated.", type);
                     return plugins.Cast<object>().ToList();
                 };
@@ -224,6 +236,8 @@ namespace Gateway.Plugin.Configuration
                 {
                     var msg = string.Format(CultureInfo.InvariantCulture, "Could not instanciate the addins for type '{0}' in {1} sec.", typeof(T), InstanciateTimeout.TotalSeconds);
                     cancellationToken.Cancel();
+                    // The activation keeps running; what it activates is never cached, so it is shut down.
+                    instantiatePluginTask.ContinueWith(t => t.Result.ForEach(plugin => TryShutdownAddin(plugin)), TaskContinuationOptions.OnlyOnRanToCompletion);
                     Logger.LogError(msg);
                     throw new PluginException(msg);
                 }

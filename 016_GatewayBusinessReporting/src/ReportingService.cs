@@ -67,12 +67,16 @@ namespace Gateway.Business.Reporting
 			foreach (IReporterView reporter in reporters)
 			{
 				SafeAsyncReportSender reportSender;
-				// Covers reporters resolved after construction; TryAdd may lose a race, leaving an
-				// extra started sender that still posts this report.
+				// Covers reporters resolved after construction; a sender that loses the TryAdd race
+				// is stopped and the stored one posts this report.
 				if (!_safeAsyncReportSenders.TryGetValue(reporter, out reportSender))
 				{
 					reportSender = CreateSender(reporter);
-					_safeAsyncReportSenders.TryAdd(reporter, reportSender);
+					if (!_safeAsyncReportSenders.TryAdd(reporter, reportSender))
+					{
+						reportSender.Stop();
+						reportSender = _safeAsyncReportSenders[reporter];
+					}
 				}
 				// Each reporter gets its own copy of the info, so later changes by the caller or
 				// another reporter don't reach a queued report.
@@ -84,6 +88,9 @@ namespace Gateway.Business.Reporting
 		#region IDisposable implementation
 		public void Dispose()
 		{
+			// Set first, so queue failures while the senders stop are skipped; Report throws once
+			// this is true.
+			_isDisposed = true;
 			foreach (KeyValuePair<IReporterView, SafeAsyncReportSender> reporterView in _safeAsyncReportSenders)
 			{
 				reporterView.Value.Stop();
@@ -91,8 +98,6 @@ namespace Gateway.Business.Reporting
 			
 			// Senders are stopped before clearing, so none is left running without a reference.
 			_safeAsyncReportSenders.Clear();
-			// Set last; Report throws once this is true.
-			_isDisposed = true;
 		}
 		#endregion
 

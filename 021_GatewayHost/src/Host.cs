@@ -164,9 +164,11 @@ namespace Gateway.Host
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
-            // Configure assigns _funqContainer. Disposing a host that was never initialized would
-            // hit a null here.
-            _funqContainer.Dispose();
+            // Configure assigns _funqContainer; a host that was never initialized has none.
+            if (_funqContainer != null)
+            {
+                _funqContainer.Dispose();
+            }
         }
 
         /// <summary>
@@ -241,9 +243,8 @@ namespace Gateway.Host
 
         private static ExceptionResponse CreateExceptionResponse(Exception e, string errorCode)
         {
+            // The stack trace stays in the log; clients get the error code and message only.
             var responseStatus = DtoUtils.CreateResponseStatus(errorCode, e.Message);
-            // The stack trace is copied into the response body, so clients receive it.
-            responseStatus.StackTrace = e.StackTrace;
 
             return new ExceptionResponse
             {

@@ -68,10 +68,6 @@ namespace Gateway.Business.Listening
             {
                 throw new InvalidOperationException("Event already registered");
             }
-            // The event is assigned before the listener checks, so IsRegistered is already true if
-            // one of them throws; UnRegister then still calls into the listener.
-            _evt = new Event(_loggerFactoryView, Callback, _entity.WorkflowInstanceKey, new DictionaryAdapter(Criteria));
-
             if (_listener == null)
             {
                 throw new InvalidOperationException("Listener is null");
@@ -83,6 +79,9 @@ namespace Gateway.Business.Listening
                 throw new InvalidOperationException(string.Format("Listener {0} not initialized", _listener.Name));
             }
 
+            // The event is assigned after the listener checks, so a failed check leaves the wait
+            // unregistered and Register can be called again.
+            _evt = new Event(_loggerFactoryView, Callback, _entity.WorkflowInstanceKey, new DictionaryAdapter(Criteria));
             _listener.RegisterEvent(WorkflowInstanceKey, _evt);
 
             // Only a New entity gets its criteria written and is stored here; a stored one

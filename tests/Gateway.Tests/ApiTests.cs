@@ -157,6 +157,7 @@ namespace Gateway.Tests
             var unknown = Call("POST", "/cancel", new { RoutingInfo = routing, Message = "<why />", WorkflowInstanceKey = key });
             Assert.Equal(HttpStatusCode.NotFound, unknown.Item1);
             Assert.Equal("Instance not found", (string)unknown.Item2["ResponseStatus"]["ErrorCode"]);
+            Assert.Null((string)unknown.Item2["ResponseStatus"]["StackTrace"]);
             _gateway.Agent.NextCall();
 
             var noAgent = Call("POST", "/execute", new { RoutingInfo = new { AgentName = "nobody-" + key }, Message = "<start />", WorkflowInstanceKey = key });

@@ -9,15 +9,19 @@ namespace Advise.Common.Tools.Logging
         public const string LINE_SEPARATION = "------------------------------------";
 
         static CompositeLogger logger;
+        static readonly object loggerLock = new object();
         public static CompositeLogger Logger
         {
             get
             {
-                if (logger == null)
+                lock (loggerLock)
                 {
-                    InitLogger();
+                    if (logger == null)
+                    {
+                        InitLogger();
+                    }
+                    return logger;
                 }
-                return logger;
             }
         }
 
