@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data.Entity.Migrations;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Gateway.Core;
@@ -203,6 +204,28 @@ namespace Gateway.Tests
             Assert.Equal(1.5d, ExpressionHelper.GetValueByRpn(ExpressionHelper.RpnExp("10/4-1")));
             Assert.Equal(true, ExpressionHelper.GetValueByRpn(ExpressionHelper.RpnExp("((1+2)*3>=9)&&(2<3)")));
             Assert.Equal(false, ExpressionHelper.GetValueByRpn(ExpressionHelper.RpnExp("\"abc\"==\"abd\"")));
+
+            Func<string, object> eval = e => ExpressionHelper.GetValueByRpn(ExpressionHelper.RpnExp(e));
+            // Comparisons and + bind tighter than a pending &&, and * tighter than a comparison.
+            Assert.Equal(true, eval("1<2&&3<4"));
+            Assert.Equal(true, eval("1<2&&1+2<4"));
+            Assert.Equal(false, eval("5>2*3"));
+            // Operator signs in quotes are text, "" is a value, bools compare, a string may follow a number.
+            Assert.Equal(true, eval("\"a-b<c&d\"==\"a-b<c&d\""));
+            Assert.Equal(true, eval("\"a\"!=\"\""));
+            Assert.Equal(true, eval("1<2==true"));
+            Assert.Equal(true, eval("2>1&&\"a\"==\"a\""));
+            // Numbers read the same under a culture with a decimal comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(true, eval("0.25+1.5==1.75"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

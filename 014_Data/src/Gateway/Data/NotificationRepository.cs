@@ -18,7 +18,7 @@ namespace Gateway.Data
 
         public override IEnumerable<Notification> Query( Expression<Func<Notification, bool>> filter, params Expression<Func<Notification, object>>[] subSelector )
         {
-            var notifications = base.Query( filter );
+            var notifications = base.Query( filter, subSelector );
             return Deserialize( notifications );
         }
 

@@ -1,13 +1,15 @@
 using System;
+using System.Globalization;
 
 namespace GateWay.Data.Common
 {
     public static class ExpressionHelper
     {
         /// <summary>
-        /// Turns an infix expression into postfix (RPN) for GetValueByRpn. Operand characters are
-        /// copied through and input spaces are dropped. Each operator appends one space so that
-        /// neighbouring operands stay separate. Example: "1+2*3" gives "1 2 3*+".
+        /// Turns an infix expression into postfix (RPN) for GetValueByRpn. Operand characters and
+        /// everything inside double quotes are copied through; other input spaces are dropped. Each
+        /// operator appends one space so that neighbouring operands stay separate. Example: "1+2*3"
+        /// gives "1 2 3*+".
         /// </summary>
         public static string RpnExp(string exp)
         {
@@ -15,21 +17,33 @@ namespace GateWay.Data.Common
             // Each input character pushes at most one entry, so exp.Length slots are enough.
             char[] _stackCalc = new char[exp.Length];
             int spCur = -1;
+            bool IsString = false;
             for (int i = 0; i < exp.Length; i++)
             {
                 char c = exp[i];
+                // Inside quotes a sign or a space is text, not an operator.
+                if (c == '"')
+                {
+                    IsString = !IsString;
+                }
+                if (IsString)
+                {
+                    strRpn += c;
+                    continue;
+                }
                 switch (c)
                 {
                     case '!':
                     case '>':
                     case '<':
                     case '=':
-                        // A comparison flushes every pending operator back to the nearest '(', so
-                        // it binds looser than anything to its left.
+                        // A comparison flushes every pending operator back to the nearest '(' or
+                        // logical operator, so it binds looser than arithmetic but tighter than &&
+                        // and ||.
                         while (spCur >= 0)
                         {
                             char top = _stackCalc[spCur--];
-                            if (top == '(')
+                            if (top == '(' || top == '&' || top == '|')
                             {
                                 _stackCalc[++spCur] = top;
                                 break;
@@ -87,11 +101,11 @@ namespace GateWay.Data.Common
                                 _stackCalc[++spCur] = top;
                                 break;
                             }
-                            // + and - stop at '(' or at a pending comparison, so arithmetic binds
-                            // tighter than a comparison to its left. A '!' or '=' counts as a
-                            // comparison only with another '=' beneath it, which is how "!=" and
-                            // "==" are stored.
-                            if (top == '>' || top == '<' ||
+                            // + and - stop at '(' or at a pending comparison or logical operator, so
+                            // arithmetic binds tighter than either to its left. A '!' or '=' counts
+                            // as a comparison only with another '=' beneath it, which is how "!="
+                            // and "==" are stored.
+                            if (top == '>' || top == '<' || top == '&' || top == '|' ||
                                 ((top == '!' || top == '=') && spCur >= 0 && _stackCalc[spCur] == '='))
                             {
                                 _stackCalc[++spCur] = top;
@@ -115,9 +129,9 @@ namespace GateWay.Data.Common
                                 _stackCalc[++spCur] = top;
                                 break;
                             }
-                            // * and / stop only at '(' or a pending + or -, so they bind tighter
-                            // than addition.
-                            if (top == '+' || top == '-')
+                            // * and / pop only a pending * or /, so they bind tighter than addition,
+                            // comparisons and logical operators.
+                            if (top != '*' && top != '/')
                             {
                                 _stackCalc[++spCur] = top;
                                 break;
@@ -204,7 +218,8 @@ namespace GateWay.Data.Common
                         IsString = !IsString;
                         if (IsString == false)
                         {
-                            if (strNode != "")
+                            // The previous character is the opening quote for an empty string.
+                            if (strNode != "" || rpnExp[i - 1] == '"')
                             {
                                 _stackCalc[++spCur] = strNode;
                                 strNode = "";
@@ -219,6 +234,8 @@ namespace GateWay.Data.Common
                 else if (IsString)
                 {
                     strNode += c;
+                    // A character inside quotes is text, never an operator.
+                    continue;
                 }
                 if (IsString == false)
                 {
@@ -230,7 +247,7 @@ namespace GateWay.Data.Common
                             _stackCalc[++spCur] = Convert.ToBoolean(strNode);
                         else
                         {
-                            _stackCalc[++spCur] = Convert.ToDouble(strNode);
+                            _stackCalc[++spCur] = Convert.ToDouble(strNode, CultureInfo.InvariantCulture);
                             IsNumber = false;
                         }
                         strNode = "";
@@ -272,17 +289,22 @@ namespace GateWay.Data.Common
                 {
                     if (strNode != "")
                     {
-                        _stackCalc[++spCur] = Convert.ToDouble(strNode);
+                        if (strNode == "true" || strNode == "false")
+                            _stackCalc[++spCur] = Convert.ToBoolean(strNode);
+                        else
+                            _stackCalc[++spCur] = Convert.ToDouble(strNode, CultureInfo.InvariantCulture);
                         strNode = "";
+                        IsNumber = false;
                     }
                     rightVal = _stackCalc[spCur--];
                     leftVal = _stackCalc[spCur--];
-                    // Strings compare with string.Compare under the current culture, so their
-                    // order follows culture rules, not character codes.
-                    if (leftVal is string && rightVal is string)
+                    // Any pair but two numbers, such as two strings, two bools or a string and a
+                    // number, compares as text with string.Compare under the current culture, so
+                    // the order follows culture rules, not character codes.
+                    if (!(leftVal is double && rightVal is double))
                     {
-                        string left = leftVal as string;
-                        string right = rightVal as string;
+                        string left = Convert.ToString(leftVal, CultureInfo.InvariantCulture);
+                        string right = Convert.ToString(rightVal, CultureInfo.InvariantCulture);
                         switch (c)
                         {
                             case '>':
@@ -397,8 +419,9 @@ namespace GateWay.Data.Common
                 {
                     if (strNode != "")
                     {
-                        _stackCalc[++spCur] = Convert.ToDouble(strNode);
+                        _stackCalc[++spCur] = Convert.ToDouble(strNode, CultureInfo.InvariantCulture);
                         strNode = "";
+                        IsNumber = false;
                     }
                     rightVal = _stackCalc[spCur--];
                     leftVal = _stackCalc[spCur--];
@@ -426,6 +449,10 @@ namespace GateWay.Data.Common
                                 result = 0;
                                 break;
                         }
+                    }
+                    else
+                    {
+                        throw new Exception(c + " " + i);
                     }
                     _stackCalc[++spCur] = result;
                 }

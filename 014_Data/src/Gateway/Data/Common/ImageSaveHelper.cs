@@ -326,6 +326,7 @@ namespace GateWay.Data.Common
                                         Data.ShapeDefine.Outlinepoint OutpointInfo = itemItem as Data.ShapeDefine.Outlinepoint;
                                         if (OutpointInfo.OutLineInfo != null)
                                         {
+                                            ExternPoint_Buffer.Add(OutpointInfo.OutLineInfo as byte[]);
                                             ExternPoint_Buffer_OkColor.Add(OkColor);
                                             ExternPoint_Buffer_Opacity.Add(OpacityA);
                                         }
@@ -334,7 +335,7 @@ namespace GateWay.Data.Common
                                 }
                                 else if (type == typeof(Data.ShapeDefine.SimpleRect))   //搜索工具中的矩形区域
                                 {
-                                    List<GatwWay.Interface.IRect> ShapeList = item as List<GatwWay.Interface.IRect>;
+                                    List<GatwWay.Interface.IRect> ShapeList = (item as List<object>).ConvertAll(x => x as GatwWay.Interface.IRect);
                                     DrawSimpleRect(g, ShapeList);
                                 }
                                 else if (type == typeof(Data.ShapeDefine.MicroPoint))  //绘制微点：开发软件的噪点去除后的微点   这里传的是一个个的点
@@ -429,7 +430,8 @@ namespace GateWay.Data.Common
         /// </summary>
         private static void DrawAxis(string content, Graphics g, Bitmap image, float centerX, float centerY, float coorDXVecX, float coorDXVecY, int color)
         {
-            Pen pen = new Pen(GetColorFromInt(color));
+            System.Drawing.Brush penBrush = GetColorFromInt(color);
+            Pen pen = new Pen(penBrush);
             Vector vec = new Vector(coorDXVecX,  coorDXVecY);
             var VectorNormalize = vec ;
             VectorNormalize.Normalize();
@@ -455,6 +457,11 @@ namespace GateWay.Data.Common
             Font font = new Font("微软雅黑", textHeigh, System.Drawing.FontStyle.Bold);
             System.Drawing.Brush brush = GetColorFromInt(color);
             g.DrawString(content, font, brush, textLayoutRectangle);
+            brush.Dispose();
+            font.Dispose();
+            capc.Dispose();
+            pen.Dispose();
+            penBrush.Dispose();
         }
 
 
@@ -502,13 +509,19 @@ namespace GateWay.Data.Common
             float y1 = (float)(fStartY + 0.5);
             float x2 = (float)(fEndX + 0.5);
             float y2 = (float)(fEndY + 0.5);
-            System.Drawing.Pen redPen = new System.Drawing.Pen(GetColorFromInt(nColor));
+            // Keeps the RGB of nColor and takes the alpha from opacity, as the crosses do.
+            System.Drawing.SolidBrush brush = GetColorFromInt(nColor & 0x00FFFFFF | (int)(opacity * 255) << 24);
+            System.Drawing.Pen redPen = new System.Drawing.Pen(brush);
             if (needLabel)
             {
                 System.Drawing.Drawing2D.CustomLineCap cap = new System.Drawing.Drawing2D.AdjustableArrowCap( 10, 10, true);
+                // The pen keeps its own copy of the cap.
                 redPen.CustomEndCap = cap;
+                cap.Dispose();
             }
             g.DrawLine(redPen, x1, y1, x2, y2);
+            redPen.Dispose();
+            brush.Dispose();
         }
         private static void DrawSimpleRect(Graphics g, List<GatwWay.Interface.IRect> shapeList)
         {
@@ -533,6 +546,9 @@ namespace GateWay.Data.Common
                     //角度
                     WinMedia.RotateTransform rTransform = new WinMedia.RotateTransform();
                     rTransform.Angle = rectItem.Angle;
+                    // Turns the corners about the rectangle's center, not the image origin.
+                    rTransform.CenterX = x;
+                    rTransform.CenterY = y;
                     if (rTransform.Angle != 0)
                     {
                         ltp = rTransform.Transform(ltp);
@@ -546,7 +562,7 @@ namespace GateWay.Data.Common
                     ps[1] = new System.Drawing.Point((int)rtp.X, (int)rtp.Y);
                     ps[2] = new System.Drawing.Point((int)rdp.X, (int)rdp.Y);
                     ps[3] = new System.Drawing.Point((int)ldp.X, (int)ldp.Y);
-                    g.DrawPolygon(new System.Drawing.Pen(System.Drawing.Color.Blue), ps);
+                    g.DrawPolygon(System.Drawing.Pens.Blue, ps);
                 }
 
 
@@ -642,9 +658,12 @@ namespace GateWay.Data.Common
         /// </summary>
         private static void DrawPoint(Graphics g, float CenterX, float CenterY, int color)
         {
-            Pen pen = new Pen(GetColorFromInt(color));
-            g.DrawLine(pen, new System.Drawing.Point((int)CenterX, (int)CenterY - 3), new System.Drawing.Point((int)CenterX, (int)CenterY + 3));
-            g.DrawLine(pen, new System.Drawing.Point((int)CenterX - 3, (int)CenterY), new System.Drawing.Point((int)CenterX + 3, (int)CenterY));
+            using (SolidBrush brush = GetColorFromInt(color))
+            using (Pen pen = new Pen(brush))
+            {
+                g.DrawLine(pen, new System.Drawing.Point((int)CenterX, (int)CenterY - 3), new System.Drawing.Point((int)CenterX, (int)CenterY + 3));
+                g.DrawLine(pen, new System.Drawing.Point((int)CenterX - 3, (int)CenterY), new System.Drawing.Point((int)CenterX + 3, (int)CenterY));
+            }
         }
 
         /// <summary>
@@ -708,7 +727,8 @@ namespace GateWay.Data.Common
 
         private static void DrawLine(Graphics g, GateWay.Data.ShapeDefine.Line line)
         {
-            System.Drawing.Pen pen = new Pen(GetColorFromInt(line.Color), (float)(line.StrokeThickness));
+            System.Drawing.SolidBrush brush = GetColorFromInt(line.Color);
+            System.Drawing.Pen pen = new Pen(brush, (float)(line.StrokeThickness));
             if (line.IsDashed)
             {
                 pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Custom;  //先设置虚线样式  
@@ -717,6 +737,8 @@ namespace GateWay.Data.Common
                 pen.DashPattern = new float[] { 1F, 1F };  //设置1点实线，1个点的间隔  
             }
             g.DrawLine(pen, line.StartLineX, line.StartLineY, line.EndLineX, line.EndLineY);
+            pen.Dispose();
+            brush.Dispose();
         }
 
         private static void DrawCircle(Graphics g, GateWay.Data.ShapeDefine.Circle circle)
@@ -767,6 +789,8 @@ namespace GateWay.Data.Common
 
             System.Drawing.Brush brush = GetColorFromInt(text.Color);
             g.DrawString(content, font, brush, textLayoutRectangle);
+            brush.Dispose();
+            font.Dispose();
         }
 
         /// <summary>

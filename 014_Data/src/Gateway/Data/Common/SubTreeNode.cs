@@ -46,7 +46,7 @@ namespace GateWay.Data.Common
                 if (_HolderTarget != value)
                 {
                     _HolderTarget = value;
-                    OnPropertyChanged(nameof(_HolderTarget));
+                    OnPropertyChanged(nameof(HolderTarget));
                 }
             }
         }
