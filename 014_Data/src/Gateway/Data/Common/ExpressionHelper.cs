@@ -218,12 +218,9 @@ namespace GateWay.Data.Common
                         IsString = !IsString;
                         if (IsString == false)
                         {
-                            // The previous character is the opening quote for an empty string.
-                            if (strNode != "" || rpnExp[i - 1] == '"')
-                            {
-                                _stackCalc[++spCur] = strNode;
-                                strNode = "";
-                            }
+                            // The closing quote pushes the text, an empty string included.
+                            _stackCalc[++spCur] = strNode;
+                            strNode = "";
                         }
                     }
                     else
