@@ -4,6 +4,6 @@
 set -e
 cd "$(dirname "$0")"
 bash db.sh
-dotnet build -v q -nologo 021_GatewayHost/Gateway.Host.csproj
-cd 021_GatewayHost/bin/Debug
+dotnet build -v q -nologo Gateway.Host/Gateway.Host.csproj
+cd Gateway.Host/bin/Debug
 exec mono Gateway.Host.exe "$@"

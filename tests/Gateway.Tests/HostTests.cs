@@ -82,7 +82,7 @@ namespace Gateway.Tests
             while (!File.Exists(Path.Combine(root, "Directory.Build.props")))
                 root = Path.GetDirectoryName(root);
             var dir = Path.Combine(Path.GetTempPath(), "gateway-" + key);
-            Copy(Path.Combine(root, "021_GatewayHost", "bin", "Debug"), dir);
+            Copy(Path.Combine(root, "Gateway.Host", "bin", "Debug"), dir);
             var port = AgentProcess.FreePort();
             var configFile = Path.Combine(dir, "Gateway.Host.exe.config");
             var config = XDocument.Load(configFile);
