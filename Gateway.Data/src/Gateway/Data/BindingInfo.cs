@@ -4,16 +4,16 @@ namespace GateWay.Data
 {
     public class BindingInfo
     {
-        public Object BingSourse { get; set; }
+        public Object BindingSource { get; set; }
         public String PropertyName { get; set; }
 
         /// <summary>
         /// Free slot for caller data; the constructor never sets it.
         /// </summary>
         public object Tag=null;
-        public BindingInfo(object bingSourse, String propertyName)
+        public BindingInfo(object bindingSource, String propertyName)
         {
-            BingSourse = bingSourse;
+            BindingSource = bindingSource;
             PropertyName = propertyName;
         }
     }
