@@ -19,8 +19,8 @@ namespace Gateway.Data
         /// </summary>
         /// <param name="context">The <see cref="GatewayContext"/>.</param>
         /// <param name="beginTransaction">true to call <see cref="AbstractUnitOfWork.BeginTransaction()"/>.</param>
-        public UnitOfWork( GatewayContext context, bool beginTransaction, ILoggerFactory logger )
-            : base( ((System.Data.Entity.Infrastructure.IObjectContextAdapter)context).ObjectContext, beginTransaction, new BitFactoryLoggerAdapter( logger.GetLogger( typeof( UnitOfWork ) ) ) )
+        public UnitOfWork( GatewayContext context, bool beginTransaction, ILoggerFactory loggerFactory )
+            : base( ((System.Data.Entity.Infrastructure.IObjectContextAdapter)context).ObjectContext, beginTransaction, new BitFactoryLoggerAdapter( loggerFactory.GetLogger( typeof( UnitOfWork ) ) ) )
         {
             _eventRepository = new Lazy<EventRepository>( () => new EventRepository( context ) );
             _agentRepository = new Lazy<AgentRepository>( () => new AgentRepository( context ) );

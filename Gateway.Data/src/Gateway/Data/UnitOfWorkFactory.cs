@@ -43,7 +43,7 @@ namespace Gateway.Data
                         var providerIncompatibleException = e.InnerException as ProviderIncompatibleException;
                         if( providerIncompatibleException != null )
                         {
-                            LoggerErrorAndWait( "Could not initialized the Data layer. Check the DB state and/or connection string.", providerIncompatibleException );
+                            LogErrorAndWait( "Could not initialized the Data layer. Check the DB state and/or connection string.", providerIncompatibleException );
                             continue;
                         }
                         else
@@ -64,11 +64,11 @@ namespace Gateway.Data
                     }
                     catch( System.Data.DataException e )
                     {
-                        LoggerErrorAndWait( "Could not access the SQL Database. Database might be in mirror state.", e );
+                        LogErrorAndWait( "Could not access the SQL Database. Database might be in mirror state.", e );
                     }
                     catch( ProjectBase.Data.EntityFramework.DataException e )
                     {
-                        LoggerErrorAndWait( "Could not access the SQL Database. Database might be in mirror state.", e );
+                        LogErrorAndWait( "Could not access the SQL Database. Database might be in mirror state.", e );
                     }
                 }
             }
@@ -86,7 +86,7 @@ namespace Gateway.Data
             return new UnitOfWork( new GatewayContext(), beginTransaction, LoggerHelper.LoggerFactory );
         }
 
-        private static void LoggerErrorAndWait( string comment, Exception e )
+        private static void LogErrorAndWait( string comment, Exception e )
         {
             Logger.LogErrorFormat( "{0} Will retry in {1} seconds.{2}{3}", comment, Timeout.TotalSeconds, Environment.NewLine, e );
             Thread.Sleep( Timeout );
