@@ -32,40 +32,40 @@ namespace GateWay.Data
         /// A DynamicObject first gets TrySetMember, and then the reflection path also runs on its
         /// public CLR properties. A name with no match is ignored.
         /// </summary>
-        public static void SetPropertyValueByName(this Object target, String PropertyName, object value)
+        public static void SetPropertyValueByName(this Object target, String propertyName, object value)
         {
 
             if (target is DynamicObject)
             { 
-                (target as DynamicObject).TrySetMember(new VmSetMemberBinder(PropertyName, false), value);
+                (target as DynamicObject).TrySetMember(new VmSetMemberBinder(propertyName, false), value);
 
             }
 
-            PropertyInfo[] pInfo = target.GetType().GetProperties();
-            PropertyInfo p;
-            if ((p = pInfo.FirstOrDefault(x => x.Name == PropertyName)) != null)
+            PropertyInfo[] properties = target.GetType().GetProperties();
+            PropertyInfo property;
+            if ((property = properties.FirstOrDefault(x => x.Name == propertyName)) != null)
             {
                
                 if (value is String)
                 {
-                    var c = System.ComponentModel.TypeDescriptor.GetConverter(p.PropertyType);
-                    if (c.CanConvertFrom(typeof(String)))
+                    var converter = System.ComponentModel.TypeDescriptor.GetConverter(property.PropertyType);
+                    if (converter.CanConvertFrom(typeof(String)))
                     {
                         // Invariant culture, so "1.5" converts to 1.5 for a double even on a
                         // comma-decimal system.
-                        object v = c.ConvertFromInvariantString(value as string);
-                        p.SetValue(target, v);
+                        object v = converter.ConvertFromInvariantString(value as string);
+                        property.SetValue(target, v);
                     }
                     else
                     {
                         // With no string converter the raw string is assigned, and SetValue throws
                         // if the property type cannot hold it.
-                        p.SetValue(target, value);
+                        property.SetValue(target, value);
                     }
                 }
                 else
                 {
-                    p.SetValue(target, value);
+                    property.SetValue(target, value);
                 }
             }
         }
@@ -74,13 +74,13 @@ namespace GateWay.Data
         /// Name match is exact and case-sensitive. Null means either no such property or a null
         /// value; dynamic members are not seen.
         /// </summary>
-        public static Object GetPropertyValueByName(this Object target, String PropertyName)
+        public static Object GetPropertyValueByName(this Object target, String propertyName)
         {
-            PropertyInfo[] pInfo = target.GetType().GetProperties();
-            PropertyInfo p;
-            if ((p = pInfo.FirstOrDefault(x => x.Name == PropertyName)) != null)
+            PropertyInfo[] properties = target.GetType().GetProperties();
+            PropertyInfo property;
+            if ((property = properties.FirstOrDefault(x => x.Name == propertyName)) != null)
             {
-                return p.GetValue(target);
+                return property.GetValue(target);
             }
             return null;
         }

@@ -40,11 +40,11 @@ namespace GateWay.Data.Common
             // Invalid path characters make the Path calls throw, which is reported as false.
             try
             {
-                var tmp = System.IO.Path.GetDirectoryName(filePath);
+                var directory = System.IO.Path.GetDirectoryName(filePath);
                 var ext = System.IO.Path.GetExtension(filePath);
                 // Only the folder must exist, not the file. The extension match is case-sensitive,
                 // so ".JPG" is rejected.
-                if (!System.IO.Directory.Exists(tmp)
+                if (!System.IO.Directory.Exists(directory)
                     || (ext != ".jpg" && ext != ".bmp" && ext != ".png" && ext != ".jpeg"))
                 {
                     return false;
