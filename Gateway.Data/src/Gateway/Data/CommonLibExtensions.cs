@@ -53,8 +53,7 @@ namespace GateWay.Data
                     {
                         // Invariant culture, so "1.5" converts to 1.5 for a double even on a
                         // comma-decimal system.
-                        object v = converter.ConvertFromInvariantString(value as string);
-                        property.SetValue(target, v);
+                        property.SetValue(target, converter.ConvertFromInvariantString(value as string));
                     }
                     else
                     {
