@@ -15,18 +15,18 @@ namespace GateWay.Data.Common
         {
             string strRpn = "";
             // Each input character pushes at most one entry, so exp.Length slots are enough.
-            char[] _stackCalc = new char[exp.Length];
+            char[] stack = new char[exp.Length];
             int spCur = -1;
-            bool IsString = false;
+            bool inString = false;
             for (int i = 0; i < exp.Length; i++)
             {
                 char c = exp[i];
                 // Inside quotes a sign or a space is text, not an operator.
                 if (c == '"')
                 {
-                    IsString = !IsString;
+                    inString = !inString;
                 }
-                if (IsString)
+                if (inString)
                 {
                     strRpn += c;
                     continue;
@@ -42,10 +42,10 @@ namespace GateWay.Data.Common
                         // and ||.
                         while (spCur >= 0)
                         {
-                            char top = _stackCalc[spCur--];
+                            char top = stack[spCur--];
                             if (top == '(' || top == '&' || top == '|')
                             {
-                                _stackCalc[++spCur] = top;
+                                stack[++spCur] = top;
                                 break;
                             }
                             else
@@ -53,14 +53,14 @@ namespace GateWay.Data.Common
                                 strRpn += top;
                             }
                         }
-                        _stackCalc[++spCur] = c;
+                        stack[++spCur] = c;
                         // Two-character operators are stored as two entries with the first
                         // character on top, so popping emits them in reading order. ">=" is stored
                         // as '=', '>' and comes out as ">=".
                         if (i + 1 < exp.Length && exp[i + 1] == '=')
                         {
-                            _stackCalc[spCur] = '=';
-                            _stackCalc[++spCur] = c;
+                            stack[spCur] = '=';
+                            stack[++spCur] = c;
                             i++;
                         }
                         strRpn += " ";
@@ -69,10 +69,10 @@ namespace GateWay.Data.Common
                     case '|':
                         while (spCur >= 0)
                         {
-                            char top = _stackCalc[spCur--];
+                            char top = stack[spCur--];
                             if (top == '(')
                             {
-                                _stackCalc[++spCur] = top;
+                                stack[++spCur] = top;
                                 break;
                             }
                             else
@@ -80,13 +80,13 @@ namespace GateWay.Data.Common
                                 strRpn += top;
                             }
                         }
-                        _stackCalc[++spCur] = c;
+                        stack[++spCur] = c;
                         // A doubled && or || is kept as two entries and emitted as two characters;
                         // a single & or | stays one.
                         if (i + 1 < exp.Length && exp[i + 1] == c)
                         {
-                            _stackCalc[spCur] = c;
-                            _stackCalc[++spCur] = c;
+                            stack[spCur] = c;
+                            stack[++spCur] = c;
                             i++;
                         }
                         strRpn += " ";
@@ -95,10 +95,10 @@ namespace GateWay.Data.Common
                     case '-':
                         while (spCur >= 0)
                         {
-                            char top = _stackCalc[spCur--];
+                            char top = stack[spCur--];
                             if (top == '(')
                             {
-                                _stackCalc[++spCur] = top;
+                                stack[++spCur] = top;
                                 break;
                             }
                             // + and - stop at '(' or at a pending comparison or logical operator, so
@@ -106,9 +106,9 @@ namespace GateWay.Data.Common
                             // as a comparison only with another '=' beneath it, which is how "!="
                             // and "==" are stored.
                             if (top == '>' || top == '<' || top == '&' || top == '|' ||
-                                ((top == '!' || top == '=') && spCur >= 0 && _stackCalc[spCur] == '='))
+                                ((top == '!' || top == '=') && spCur >= 0 && stack[spCur] == '='))
                             {
-                                _stackCalc[++spCur] = top;
+                                stack[++spCur] = top;
                                 break;
                             }
                             else
@@ -116,24 +116,24 @@ namespace GateWay.Data.Common
                                 strRpn += top;
                             }
                         }
-                        _stackCalc[++spCur] = c;
+                        stack[++spCur] = c;
                         strRpn += " ";
                         break;
                     case '*':
                     case '/':
                         while (spCur >= 0)
                         {
-                            char top = _stackCalc[spCur--];
+                            char top = stack[spCur--];
                             if (top == '(')
                             {
-                                _stackCalc[++spCur] = top;
+                                stack[++spCur] = top;
                                 break;
                             }
                             // * and / pop only a pending * or /, so they bind tighter than addition,
                             // comparisons and logical operators.
                             if (top != '*' && top != '/')
                             {
-                                _stackCalc[++spCur] = top;
+                                stack[++spCur] = top;
                                 break;
                             }
                             else
@@ -141,11 +141,11 @@ namespace GateWay.Data.Common
                                 strRpn += top;
                             }
                         }
-                        _stackCalc[++spCur] = c;
+                        stack[++spCur] = c;
                         strRpn += " ";
                         break;
                     case '(':
-                        _stackCalc[++spCur] = c;
+                        stack[++spCur] = c;
                         strRpn += " ";
                         break;
                     case ')':
@@ -153,7 +153,7 @@ namespace GateWay.Data.Common
                         // itself.
                         while (spCur >= 0)
                         {
-                            char top = _stackCalc[spCur--];
+                            char top = stack[spCur--];
                             if (top == '(')
                             {
                                 break;
@@ -175,7 +175,7 @@ namespace GateWay.Data.Common
             // Leftovers pop in reverse order, for example '*' before '+' in "1 2 3*+".
             while (spCur >= 0)
             {
-                char top = _stackCalc[spCur--];
+                char top = stack[spCur--];
                 strRpn += top;
             }
             return strRpn;
@@ -184,11 +184,11 @@ namespace GateWay.Data.Common
         public static object GetValueByRpn(string rpnExp)
         {
             // Every push consumes at least one input character, so rpnExp.Length slots are enough.
-            object[] _stackCalc = new object[rpnExp.Length];
+            object[] stack = new object[rpnExp.Length];
 
             object leftVal, rightVal, result = null;
-            bool IsNumber = false;
-            bool IsString = false;
+            bool inNumber = false;
+            bool inString = false;
             int spCur = -1;
             string strNode = "";
             for (int i = 0; i < rpnExp.Length; i++)
@@ -197,70 +197,70 @@ namespace GateWay.Data.Common
                 // Lookahead windows of two, four and five characters detect two-character
                 // operators, "true" and "false". Each window is empty when it would run past the
                 // end.
-                string s = i + 1 < rpnExp.Length ? rpnExp.Substring(i, 2) : "";
-                string s2 = i + 3 < rpnExp.Length ? rpnExp.Substring(i, 4) : "";
-                string s3 = i + 4 < rpnExp.Length ? rpnExp.Substring(i, 5) : "";
+                string twoChars = i + 1 < rpnExp.Length ? rpnExp.Substring(i, 2) : "";
+                string fourChars = i + 3 < rpnExp.Length ? rpnExp.Substring(i, 4) : "";
+                string fiveChars = i + 4 < rpnExp.Length ? rpnExp.Substring(i, 5) : "";
 
                 // Inside quotes, digits and the words true and false stay plain text.
-                if (IsString == false)
+                if (inString == false)
                 {
                     if ((c >= '0' && c <= '9') || c == '.')
-                    { IsNumber = true; strNode += c; }
+                    { inNumber = true; strNode += c; }
                     // Jumps to the last letter of the word; the literal is pushed at the next
                     // space or at the end.
-                    if (s2.ToLower() == "true") { strNode = "true"; i += 3; c = rpnExp[i]; }
-                    if (s3.ToLower() == "false") { strNode = "false"; i += 4; c = rpnExp[i]; }
+                    if (fourChars.ToLower() == "true") { strNode = "true"; i += 3; c = rpnExp[i]; }
+                    if (fiveChars.ToLower() == "false") { strNode = "false"; i += 4; c = rpnExp[i]; }
                 }
                 if (c == '"')
                 {
-                    if (IsNumber == false)
+                    if (inNumber == false)
                     {
-                        IsString = !IsString;
-                        if (IsString == false)
+                        inString = !inString;
+                        if (inString == false)
                         {
                             // The closing quote pushes the text, an empty string included.
-                            _stackCalc[++spCur] = strNode;
+                            stack[++spCur] = strNode;
                             strNode = "";
                         }
                     }
                     else
                     {
-                        IsNumber = false;
+                        inNumber = false;
                     }
                 }
-                else if (IsString)
+                else if (inString)
                 {
                     strNode += c;
                     // A character inside quotes is text, never an operator.
                     continue;
                 }
-                if (IsString == false)
+                if (inString == false)
                 {
                     // A token ends at a space, which RpnExp puts after each operator, or at the
                     // last character.
                     if ((c == ' ' || i==rpnExp.Length-1) && strNode != "")
                     {
                         if(strNode=="true" || strNode=="false")
-                            _stackCalc[++spCur] = Convert.ToBoolean(strNode);
+                            stack[++spCur] = Convert.ToBoolean(strNode);
                         else
                         {
-                            _stackCalc[++spCur] = Convert.ToDouble(strNode, CultureInfo.InvariantCulture);
-                            IsNumber = false;
+                            stack[++spCur] = Convert.ToDouble(strNode, CultureInfo.InvariantCulture);
+                            inNumber = false;
                         }
                         strNode = "";
                     }
                 }
-                if (s == "&&" || s == "||")
+                if (twoChars == "&&" || twoChars == "||")
                 {
                     // A literal written right before the operator has no space to flush it yet, so
                     // it is pushed here first.
                     if (strNode != "")
                     {
-                        _stackCalc[++spCur] = Convert.ToBoolean(strNode);
+                        stack[++spCur] = Convert.ToBoolean(strNode);
                         strNode = "";
                     }
-                    rightVal = _stackCalc[spCur--];
-                    leftVal = _stackCalc[spCur--];
+                    rightVal = stack[spCur--];
+                    leftVal = stack[spCur--];
                     // When both operands are bool, the result is pushed and i++ skips the second
                     // character of the operator.
                     if (leftVal is bool && rightVal is bool)
@@ -268,7 +268,7 @@ namespace GateWay.Data.Common
                         bool left = (bool)leftVal;
                         bool right = (bool)rightVal;
 
-                        switch (s)
+                        switch (twoChars)
                         {
                             case "&&":
                                 result = left && right;
@@ -279,7 +279,7 @@ namespace GateWay.Data.Common
                                 i++;
                                 break;
                         }
-                        _stackCalc[++spCur] = result;
+                        stack[++spCur] = result;
                     }
                 }
                 if (c == '>' || c == '<' || c == '!' || c == '=')
@@ -287,14 +287,14 @@ namespace GateWay.Data.Common
                     if (strNode != "")
                     {
                         if (strNode == "true" || strNode == "false")
-                            _stackCalc[++spCur] = Convert.ToBoolean(strNode);
+                            stack[++spCur] = Convert.ToBoolean(strNode);
                         else
-                            _stackCalc[++spCur] = Convert.ToDouble(strNode, CultureInfo.InvariantCulture);
+                            stack[++spCur] = Convert.ToDouble(strNode, CultureInfo.InvariantCulture);
                         strNode = "";
-                        IsNumber = false;
+                        inNumber = false;
                     }
-                    rightVal = _stackCalc[spCur--];
-                    leftVal = _stackCalc[spCur--];
+                    rightVal = stack[spCur--];
+                    leftVal = stack[spCur--];
                     // Any pair but two numbers, such as two strings, two bools or a string and a
                     // number, compares as text with string.Compare under the current culture, so
                     // the order follows culture rules, not character codes.
@@ -307,7 +307,7 @@ namespace GateWay.Data.Common
                             case '>':
                                 // A two-character operator is read at its first character; i++
                                 // skips the second so it is not taken as a new operator.
-                                if (s == ">=")
+                                if (twoChars == ">=")
                                 {
                                     result = string.Compare(left, right) >= 0;
                                     i++;
@@ -318,7 +318,7 @@ namespace GateWay.Data.Common
                                 }
                                 break;
                             case '<':
-                                if (s == "<=")
+                                if (twoChars == "<=")
                                 {
                                     result = string.Compare(left, right) <= 0;
                                     i++;
@@ -329,7 +329,7 @@ namespace GateWay.Data.Common
                                 }
                                 break;
                             case '!':
-                                if (s == "!=")
+                                if (twoChars == "!=")
                                 {
                                     result = string.Compare(left, right) != 0;
                                     i++;
@@ -342,7 +342,7 @@ namespace GateWay.Data.Common
                                 }
                                 break;
                             case '=':
-                                if (s == "==")
+                                if (twoChars == "==")
                                 {
                                     result = string.Compare(left, right) == 0;
                                     i++;
@@ -354,7 +354,7 @@ namespace GateWay.Data.Common
                                 break;
 
                         }
-                        _stackCalc[++spCur] = result;
+                        stack[++spCur] = result;
                     }
 
                     if (leftVal is double && rightVal is double)
@@ -364,7 +364,7 @@ namespace GateWay.Data.Common
                         switch (c)
                         {
                             case '>':
-                                if (s == ">=")
+                                if (twoChars == ">=")
                                 {
                                     result = left >= right;
                                     i++;
@@ -375,7 +375,7 @@ namespace GateWay.Data.Common
                                 }
                                 break;
                             case '<':
-                                if (s == "<=")
+                                if (twoChars == "<=")
                                 {
                                     result = left <= right;
                                     i++;
@@ -386,7 +386,7 @@ namespace GateWay.Data.Common
                                 }
                                 break;
                             case '!':
-                                if (s == "!=")
+                                if (twoChars == "!=")
                                 {
                                     result = left != right;
                                     i++;
@@ -397,7 +397,7 @@ namespace GateWay.Data.Common
                                 }
                                 break;
                             case '=':
-                                if (s == "==")
+                                if (twoChars == "==")
                                 {
                                     result = left == right;
                                     i++;
@@ -409,19 +409,19 @@ namespace GateWay.Data.Common
                                 break;
 
                         }
-                        _stackCalc[++spCur] = result;
+                        stack[++spCur] = result;
                     }
                 }
                 if (c == '+' || c == '-' || c == '*' || c == '/')
                 {
                     if (strNode != "")
                     {
-                        _stackCalc[++spCur] = Convert.ToDouble(strNode, CultureInfo.InvariantCulture);
+                        stack[++spCur] = Convert.ToDouble(strNode, CultureInfo.InvariantCulture);
                         strNode = "";
-                        IsNumber = false;
+                        inNumber = false;
                     }
-                    rightVal = _stackCalc[spCur--];
-                    leftVal = _stackCalc[spCur--];
+                    rightVal = stack[spCur--];
+                    leftVal = stack[spCur--];
                     if (leftVal is double && rightVal is double)
                     {
                         double left = (double)leftVal;
@@ -451,10 +451,10 @@ namespace GateWay.Data.Common
                     {
                         throw new Exception(c + " " + i);
                     }
-                    _stackCalc[++spCur] = result;
+                    stack[++spCur] = result;
                 }
             }
-            result = _stackCalc[spCur--];
+            result = stack[spCur--];
             return result;
         }
     }
