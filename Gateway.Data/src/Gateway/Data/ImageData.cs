@@ -20,7 +20,7 @@ namespace GateWay.Data
         /// Shared 256-entry grey palette, built once in the static constructor and assigned to
         /// every bitmap from GetGrayBitmapFromGrayData.
         /// </summary>
-        public static ColorPalette tempPalette;
+        public static ColorPalette grayPalette;
 
         /// <summary>
         /// Code layout: the top byte is the colour class, the next byte is bits per pixel, and the
@@ -164,11 +164,11 @@ namespace GateWay.Data
             // The 1x1 indexed bitmap is only a source for a 256-entry palette object.
             using (Bitmap btm = new Bitmap(1, 1, System.Drawing.Imaging.PixelFormat.Format8bppIndexed))
             {
-                tempPalette = btm.Palette;
+                grayPalette = btm.Palette;
             }
             for (int i = 0; i < 256; i++)
             {
-                tempPalette.Entries[i] = System.Drawing.Color.FromArgb(i, i, i);
+                grayPalette.Entries[i] = System.Drawing.Color.FromArgb(i, i, i);
             }
 
         }
@@ -225,34 +225,34 @@ namespace GateWay.Data
         public static BitmapImage CreateThumbnailLowMemory(string fileName, double panelWidth, double panelHeight)
         {
             System.Drawing.Image thumbnail = null;
-            System.Drawing.Image orifig = null;
-            System.Drawing.Image.GetThumbnailImageAbort callb = new System.Drawing.Image.GetThumbnailImageAbort(ThumbnailCallback);
+            System.Drawing.Image original = null;
+            System.Drawing.Image.GetThumbnailImageAbort abortCallback = new System.Drawing.Image.GetThumbnailImageAbort(ThumbnailCallback);
             try
             {
-                orifig = System.Drawing.Image.FromStream(new MemoryStream(File.ReadAllBytes(fileName)));
-                if (orifig == null)
+                original = System.Drawing.Image.FromStream(new MemoryStream(File.ReadAllBytes(fileName)));
+                if (original == null)
                 {
                     return null;
                 }
                 // The ratio fits the image inside the panel. For 4000x3000 into 400x400, min(0.1,
                 // 0.133) = 0.1 gives 400x300. A ratio of 1 or more keeps the original size.
-                double widthRatio = panelWidth / orifig.Width;//宽的缩放比例  
-                double heightRatio = panelHeight / orifig.Height;//高的缩放比例
+                double widthRatio = panelWidth / original.Width;//宽的缩放比例  
+                double heightRatio = panelHeight / original.Height;//高的缩放比例
                 float ratio = (float)Math.Min(widthRatio, heightRatio);//缩放比例 
 
-                var imageWidth = orifig.Width;
-                var imageHeight = orifig.Height;
+                var imageWidth = original.Width;
+                var imageHeight = original.Height;
 
                 if (ratio < 1)
                 {
-                    imageWidth = (int)Math.Round((orifig.Width * ratio));
-                    imageHeight = (int)Math.Round(orifig.Height * ratio);
+                    imageWidth = (int)Math.Round((original.Width * ratio));
+                    imageHeight = (int)Math.Round(original.Height * ratio);
 
                 }
 
                 // Not disposed here; the OnLoad cache reads it completely during EndInit.
-                MemoryStream MemStream = new MemoryStream();
-                thumbnail = orifig.GetThumbnailImage(imageWidth, imageHeight, callb, new IntPtr());
+                MemoryStream memoryStream = new MemoryStream();
+                thumbnail = original.GetThumbnailImage(imageWidth, imageHeight, abortCallback, new IntPtr());
                 using (Bitmap compBitmap = new Bitmap(thumbnail.Width, thumbnail.Height))
                 {
                     compBitmap.SetResolution(thumbnail.HorizontalResolution, thumbnail.VerticalResolution);
@@ -263,11 +263,11 @@ namespace GateWay.Data
                         compGraphic.Clear(System.Drawing.Color.White);
                         compGraphic.DrawImageUnscaled(thumbnail, 0, 0);
                     }
-                    compBitmap.Save(MemStream, System.Drawing.Imaging.ImageFormat.Bmp);
+                    compBitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
                 }
                 BitmapImage source = new BitmapImage();
                 source.BeginInit();
-                source.StreamSource = MemStream;
+                source.StreamSource = memoryStream;
                 // Only the height is fixed, so the width follows the aspect ratio. A 400x300
                 // thumbnail with panelHeight 400 decodes to 533x400.
                 source.DecodePixelHeight = (int)panelHeight;
@@ -286,8 +286,8 @@ namespace GateWay.Data
             finally
             {
                 // Both GDI+ images are released on every path, including the null returns.
-                if (orifig != null)
-                    orifig.Dispose();
+                if (original != null)
+                    original.Dispose();
                 if (thumbnail != null)
                     thumbnail.Dispose();
             }
@@ -426,7 +426,7 @@ namespace GateWay.Data
             bitmap.UnlockBits(bmpData);
 
             // Set after UnlockBits; every call assigns the same shared palette.
-            bitmap.Palette = tempPalette; // 设置灰度颜色表
+            bitmap.Palette = grayPalette; // 设置灰度颜色表
 
             return bitmap;
         }

@@ -13,18 +13,18 @@ namespace GateWay.Data.Common
     /// </summary>
     public class IndexConverter : IValueConverter
     {
-        public object Convert(object value, Type TargetType, object parameter, CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            int iSta = 0;
-            int.TryParse(parameter.ToString(), out iSta);
+            int offset = 0;
+            int.TryParse(parameter.ToString(), out offset);
 
             ListViewItem item = (ListViewItem)value;
-            ListView myList = ItemsControl.ItemsControlFromItemContainer(item)
+            ListView listView = ItemsControl.ItemsControlFromItemContainer(item)
             as ListView;
 
-            int index = myList.ItemContainerGenerator.IndexFromContainer(item);
+            int index = listView.ItemContainerGenerator.IndexFromContainer(item);
 
-            return index + iSta;
+            return index + offset;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
