@@ -12,7 +12,7 @@ namespace GateWay.Data.Common
 {
     public class ImageSaveHelper
     {
-        private static ColorPalette tempPalette;
+        private static ColorPalette grayPalette;
 
         /// <summary>
         /// A single worker thread runs all background saves, so queued images are written one at a
@@ -33,14 +33,14 @@ namespace GateWay.Data.Common
             // indexed bitmap and then filled in.
             using (Bitmap bmp = new Bitmap(1, 1, PixelFormat.Format8bppIndexed))
             {
-                tempPalette = bmp.Palette;
+                grayPalette = bmp.Palette;
             }
             // Index i maps to gray (i,i,i), so an 8-bit pixel value is shown as that gray level.
             // Entries returns the palette's own array, so these writes take effect once the
             // palette is assigned back to a bitmap.
             for (int i = 0; i < 256; i++)
             {
-                tempPalette.Entries[i] = System.Drawing.Color.FromArgb(i, i, i);
+                grayPalette.Entries[i] = System.Drawing.Color.FromArgb(i, i, i);
             }
 
         }
@@ -163,7 +163,7 @@ namespace GateWay.Data.Common
             bmp.UnlockBits(bmd);
             // Must be set after UnlockBits. Without it, the default 8-bit palette would show the
             // values as arbitrary colors instead of gray.
-            bmp.Palette = tempPalette;
+            bmp.Palette = grayPalette;
 
             return bmp;
         }
@@ -181,10 +181,10 @@ namespace GateWay.Data.Common
                     rgbBuffer[3 * i + j] = imageBuffer[i];
                 }
             }
-            Bitmap Bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
-            BitmapData BitmapData = Bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
-            int stride = BitmapData.Stride;
-            IntPtr scan0 = BitmapData.Scan0;
+            Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+            BitmapData bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+            int stride = bitmapData.Stride;
+            IntPtr scan0 = bitmapData.Scan0;
             int num = 0;
             // Each source row is 3*width bytes, and the stride is padded. For example, width 10
             // gives 30 bytes per row with stride 32.
@@ -194,8 +194,8 @@ namespace GateWay.Data.Common
                 num += 3 * width;
                 scan0 = (IntPtr)(scan0 + stride);
             }
-            Bitmap.UnlockBits(BitmapData);
-            return Bitmap;
+            bitmap.UnlockBits(bitmapData);
+            return bitmap;
         }
 
         /// <summary>
@@ -265,44 +265,44 @@ namespace GateWay.Data.Common
                                     // text in the same list is pushed below the previous one
                                     // instead of overlapping it.
                                     float lastY = 0f;
-                                    foreach (var itemItem in item as List<object>)
+                                    foreach (var element in item as List<object>)
                                     {
-                                        Data.ShapeDefine.Text text = itemItem as Data.ShapeDefine.Text;
+                                        Data.ShapeDefine.Text text = element as Data.ShapeDefine.Text;
                                         DrawText(g, img, text, ref lastY);
                                     }
                                 }
                                 else if (type == typeof(Data.ShapeDefine.Circle))  //绘制圆形
                                 {
-                                    foreach (var itemItem in item as List<object>)
+                                    foreach (var element in item as List<object>)
                                     {
-                                        Data.ShapeDefine.Circle circle = itemItem as Data.ShapeDefine.Circle;
+                                        Data.ShapeDefine.Circle circle = element as Data.ShapeDefine.Circle;
                                         DrawCircle(g, circle);
                                     }
 
                                 }
                                 else if (type == typeof(Data.ShapeDefine.Line))    //绘制线段
                                 {
-                                    foreach (var itemItem in item as List<object>)
+                                    foreach (var element in item as List<object>)
                                     {
-                                        Data.ShapeDefine.Line line = itemItem as Data.ShapeDefine.Line;
+                                        Data.ShapeDefine.Line line = element as Data.ShapeDefine.Line;
                                         DrawLine(g, line);
                                     }
 
                                 }
                                 else if (type == typeof(Data.ShapeDefine.Rect))    //绘制矩形
                                 {
-                                    foreach (var itemItem in item as List<object>)
+                                    foreach (var element in item as List<object>)
                                     {
-                                        Data.ShapeDefine.Rect rect = itemItem as Data.ShapeDefine.Rect;
+                                        Data.ShapeDefine.Rect rect = element as Data.ShapeDefine.Rect;
                                         DrawRect(g, img, rect);
                                     }
 
                                 }
                                 else if (type == typeof(Data.ShapeDefine.Point))    //绘制点
                                 {
-                                    foreach (var itemItem in item as List<object>)
+                                    foreach (var element in item as List<object>)
                                     {
-                                        Data.ShapeDefine.Point point = itemItem as Data.ShapeDefine.Point;
+                                        Data.ShapeDefine.Point point = element as Data.ShapeDefine.Point;
                                         // Keeps the RGB of Color and takes the alpha from Opacity
                                         // in 0..1. For example, Opacity 0.5 gives alpha 127
                                         // (0x7F000000).
@@ -313,43 +313,43 @@ namespace GateWay.Data.Common
                                 }
                                 else if (type == typeof(Data.ShapeDefine.Outlinepoint))   //绘制外延点：Visionpro的外延点或者神经网络轮廓，这里默认是匹配的外延点（目前是传进来了大集合）
                                 {
-                                    List<byte[]> ExternPoint_Buffer = new List<byte[]>();
-                                    List<int> ExternPoint_Buffer_OkColor = new List<int>();
-                                    List<int> ExternPoint_Buffer_NgColor = new List<int>();
-                                    List<float> ExternPoint_Buffer_Opacity = new List<float>();
+                                    List<byte[]> buffers = new List<byte[]>();
+                                    List<int> okColors = new List<int>();
+                                    List<int> ngColors = new List<int>();
+                                    List<float> opacities = new List<float>();
 
-                                    foreach (var itemItem in item as List<object>)
+                                    foreach (var element in item as List<object>)
                                     {
-                                        int OkColor = (itemItem as Data.ShapeDefine.Shape).ColorA;
-                                        float OpacityA = (itemItem as Data.ShapeDefine.Shape).OpacityA;
+                                        int okColor = (element as Data.ShapeDefine.Shape).ColorA;
+                                        float opacity = (element as Data.ShapeDefine.Shape).OpacityA;
 
-                                        Data.ShapeDefine.Outlinepoint OutpointInfo = itemItem as Data.ShapeDefine.Outlinepoint;
-                                        if (OutpointInfo.OutLineInfo != null)
+                                        Data.ShapeDefine.Outlinepoint outlinePoint = element as Data.ShapeDefine.Outlinepoint;
+                                        if (outlinePoint.OutLineInfo != null)
                                         {
-                                            ExternPoint_Buffer.Add(OutpointInfo.OutLineInfo as byte[]);
-                                            ExternPoint_Buffer_OkColor.Add(OkColor);
-                                            ExternPoint_Buffer_Opacity.Add(OpacityA);
+                                            buffers.Add(outlinePoint.OutLineInfo as byte[]);
+                                            okColors.Add(okColor);
+                                            opacities.Add(opacity);
                                         }
                                     }
-                                    DrawOutLinePoint(img, ExternPoint_Buffer, ExternPoint_Buffer_OkColor, ExternPoint_Buffer_NgColor, ExternPoint_Buffer_Opacity);
+                                    DrawOutLinePoint(img, buffers, okColors, ngColors, opacities);
                                 }
                                 else if (type == typeof(Data.ShapeDefine.SimpleRect))   //搜索工具中的矩形区域
                                 {
-                                    List<GatwWay.Interface.IRect> ShapeList = (item as List<object>).ConvertAll(x => x as GatwWay.Interface.IRect);
-                                    DrawSimpleRect(g, ShapeList);
+                                    List<GatwWay.Interface.IRect> rects = (item as List<object>).ConvertAll(x => x as GatwWay.Interface.IRect);
+                                    DrawSimpleRect(g, rects);
                                 }
                                 else if (type == typeof(Data.ShapeDefine.MicroPoint))  //绘制微点：开发软件的噪点去除后的微点   这里传的是一个个的点
                                 {
                                     for (int i = 0, nLen = (item as List<object>).Count; i < nLen; i++)
                                     {
-                                        Data.ShapeDefine.MicroPoint micpoint = (item as List<object>)[i] as Data.ShapeDefine.MicroPoint;
+                                        Data.ShapeDefine.MicroPoint microPoint = (item as List<object>)[i] as Data.ShapeDefine.MicroPoint;
                                         // Each micro point sets exactly one pixel. Its coordinates
                                         // must lie inside the image, or SetPixel throws and the
                                         // whole save fails.
-                                        int color = micpoint.Color & 0x00FFFFFF | (int)(micpoint.Opacity * 255) << 24;
+                                        int color = microPoint.Color & 0x00FFFFFF | (int)(microPoint.Opacity * 255) << 24;
                                         using (SolidBrush brush = GetColorFromInt(color))
                                         {
-                                            img.SetPixel((int)micpoint.CenterX, (int)micpoint.CenterY, brush.Color);
+                                            img.SetPixel((int)microPoint.CenterX, (int)microPoint.CenterY, brush.Color);
                                         }
 
                                     }
@@ -357,14 +357,14 @@ namespace GateWay.Data.Common
                                 else if (type == typeof(Data.ShapeDefine.Coordinate))//坐标系
                                 {
 
-                                    foreach (var itemItem in item as List<object>)
+                                    foreach (var element in item as List<object>)
                                     {
-                                        Data.ShapeDefine.Coordinate coordiItem = (itemItem as Data.ShapeDefine.Coordinate);
+                                        Data.ShapeDefine.Coordinate coordinate = (element as Data.ShapeDefine.Coordinate);
                                         // Each coordinate item draws two arrows from the same
                                         // origin, one for each axis vector, both in the item's
                                         // color.
-                                        DrawAxis("X", g, img, coordiItem.CenterX, coordiItem.CenterY, coordiItem.CoorDXVecX, coordiItem.CoorDXVecY, coordiItem.Color);
-                                        DrawAxis("Y", g, img, coordiItem.CenterX, coordiItem.CenterY, coordiItem.CoorDYVecX, coordiItem.CoorDYVecY, coordiItem.Color);
+                                        DrawAxis("X", g, img, coordinate.CenterX, coordinate.CenterY, coordinate.CoorDXVecX, coordinate.CoorDXVecY, coordinate.Color);
+                                        DrawAxis("Y", g, img, coordinate.CenterX, coordinate.CenterY, coordinate.CoorDYVecX, coordinate.CoorDYVecY, coordinate.Color);
 
                                     }
                                 }
@@ -382,20 +382,20 @@ namespace GateWay.Data.Common
 
                 // The control image is scaled to the inspection image's width and appended below
                 // it on a white canvas. For example, an image 1000 wide with a 500x200 control
-                // image gives small = 2 and a canvas 1000 x (height + 400).
+                // image gives scale = 2 and a canvas 1000 x (height + 400).
                 if (controlImage != null)
                 {
                     //尺寸矫正
-                    float small = (float)(imageData.Width) / (float)(controlImage.Width);
-                    int widthd = imageData.Width;
-                    int heightd = imageData.Height + (int)(controlImage.Height * small);
-                    roiImg = new Bitmap(widthd, heightd);
+                    float scale = (float)(imageData.Width) / (float)(controlImage.Width);
+                    int canvasWidth = imageData.Width;
+                    int canvasHeight = imageData.Height + (int)(controlImage.Height * scale);
+                    roiImg = new Bitmap(canvasWidth, canvasHeight);
                     gRoi = Graphics.FromImage(roiImg);
-                    gRoi.FillRectangle(System.Drawing.Brushes.White, new System.Drawing.Rectangle(0, 0, widthd, heightd));
+                    gRoi.FillRectangle(System.Drawing.Brushes.White, new System.Drawing.Rectangle(0, 0, canvasWidth, canvasHeight));
                     gRoi.DrawImage(img, 0, 0, img.Width, img.Height);
                     // The control image is drawn at width imageData.Width and height
-                    // controlImage.Height*small, which keeps its aspect ratio.
-                    gRoi.DrawImage(controlImage, 0, img.Height, imageData.Width, controlImage.Height * small);
+                    // controlImage.Height*scale, which keeps its aspect ratio.
+                    gRoi.DrawImage(controlImage, 0, img.Height, imageData.Width, controlImage.Height * scale);
 
                     img.Dispose();
                     controlImage.Dispose();
@@ -428,38 +428,38 @@ namespace GateWay.Data.Common
         /// its tip. For example, an image 2000 wide gives an arrow of 100 px. Only the vector's
         /// direction matters, not its length.
         /// </summary>
-        private static void DrawAxis(string content, Graphics g, Bitmap image, float centerX, float centerY, float coorDXVecX, float coorDXVecY, int color)
+        private static void DrawAxis(string content, Graphics g, Bitmap image, float centerX, float centerY, float vectorX, float vectorY, int color)
         {
             System.Drawing.Brush penBrush = GetColorFromInt(color);
             Pen pen = new Pen(penBrush);
-            Vector vec = new Vector(coorDXVecX,  coorDXVecY);
-            var VectorNormalize = vec ;
-            VectorNormalize.Normalize();
+            Vector vec = new Vector(vectorX,  vectorY);
+            var direction = vec ;
+            direction.Normalize();
             // A zero vector normalizes to NaN, so nothing is drawn for it.
-            if (double.IsNaN(VectorNormalize.X) || double.IsNaN(VectorNormalize.Y))
+            if (double.IsNaN(direction.X) || double.IsNaN(direction.Y))
                 return;
-            float equalLen = (float)(image.Width * 0.05);
-            System.Windows.Point nt = new System.Windows.Point(centerX, centerY) + VectorNormalize * equalLen;
+            float arrowLength = (float)(image.Width * 0.05);
+            System.Windows.Point tip = new System.Windows.Point(centerX, centerY) + direction * arrowLength;
   
-            System.Drawing.Drawing2D.CustomLineCap capc = new System.Drawing.Drawing2D.AdjustableArrowCap( 10, 10, false);
-            pen.CustomEndCap = capc;
-            g.DrawLine(pen, centerX, centerY, (float)nt.X, (float)nt.Y);
+            System.Drawing.Drawing2D.CustomLineCap cap = new System.Drawing.Drawing2D.AdjustableArrowCap( 10, 10, false);
+            pen.CustomEndCap = cap;
+            g.DrawLine(pen, centerX, centerY, (float)tip.X, (float)tip.Y);
 
-            float textHeigh = 7f;
+            float textHeight = 7f;
 
-            float measureH = content.Length*textHeigh;
-            float x = (float)nt.X;
-            float y = (float)nt.Y;
-            float layoutWidth = content.Length * (textHeigh+40);
-            float layoutHeight = textHeigh + 40;
+            float measureH = content.Length*textHeight;
+            float x = (float)tip.X;
+            float y = (float)tip.Y;
+            float layoutWidth = content.Length * (textHeight+40);
+            float layoutHeight = textHeight + 40;
             RectangleF textLayoutRectangle = new RectangleF(x, y, layoutWidth, layoutHeight);
 
-            Font font = new Font("微软雅黑", textHeigh, System.Drawing.FontStyle.Bold);
+            Font font = new Font("微软雅黑", textHeight, System.Drawing.FontStyle.Bold);
             System.Drawing.Brush brush = GetColorFromInt(color);
             g.DrawString(content, font, brush, textLayoutRectangle);
             brush.Dispose();
             font.Dispose();
-            capc.Dispose();
+            cap.Dispose();
             pen.Dispose();
             penBrush.Dispose();
         }
@@ -482,16 +482,16 @@ namespace GateWay.Data.Common
                 float x = path.CenterX;
                 float y = path.CenterY;
                 // True when a next point exists. The last point gets only a cross.
-                bool isendpoint = i + 1 < shapesLen;
-                if (isendpoint)
+                bool hasNext = i + 1 < shapesLen;
+                if (hasNext)
                 {
-                    Data.ShapeDefine.Path path_next = (shapes as List<object>)[i + 1] as Data.ShapeDefine.Path;
+                    Data.ShapeDefine.Path nextPath = (shapes as List<object>)[i + 1] as Data.ShapeDefine.Path;
 
                     
-                        double mx = path_next.CenterX - x;
-                        double my = path_next.CenterY - y;
+                        double mx = nextPath.CenterX - x;
+                        double my = nextPath.CenterY - y;
 
-                        CreateLineE(g, x + (1 - t) * mx, y + (1 - t) * my, x + mx * t, y + t * my, path_next.Color, null, true, path.Opacity, true);
+                        DrawLineSegment(g, x + (1 - t) * mx, y + (1 - t) * my, x + mx * t, y + t * my, nextPath.Color, null, true, path.Opacity, true);
                  
                 }
 
@@ -502,7 +502,7 @@ namespace GateWay.Data.Common
         }
 
 
-        private static void CreateLineE(Graphics g, double fStartX, double fStartY, double fEndX, double fEndY, int nColor, string tips, bool needLabel, double opacity, bool singleDir = false)
+        private static void DrawLineSegment(Graphics g, double fStartX, double fStartY, double fEndX, double fEndY, int nColor, string tips, bool withArrow, double opacity, bool singleDir = false)
         {
             // The 0.5 offset moves the ends to pixel centers.
             float x1 = (float)(fStartX + 0.5);
@@ -511,16 +511,16 @@ namespace GateWay.Data.Common
             float y2 = (float)(fEndY + 0.5);
             // Keeps the RGB of nColor and takes the alpha from opacity, as the crosses do.
             System.Drawing.SolidBrush brush = GetColorFromInt(nColor & 0x00FFFFFF | (int)(opacity * 255) << 24);
-            System.Drawing.Pen redPen = new System.Drawing.Pen(brush);
-            if (needLabel)
+            System.Drawing.Pen pen = new System.Drawing.Pen(brush);
+            if (withArrow)
             {
                 System.Drawing.Drawing2D.CustomLineCap cap = new System.Drawing.Drawing2D.AdjustableArrowCap( 10, 10, true);
                 // The pen keeps its own copy of the cap.
-                redPen.CustomEndCap = cap;
+                pen.CustomEndCap = cap;
                 cap.Dispose();
             }
-            g.DrawLine(redPen, x1, y1, x2, y2);
-            redPen.Dispose();
+            g.DrawLine(pen, x1, y1, x2, y2);
+            pen.Dispose();
             brush.Dispose();
         }
         private static void DrawSimpleRect(Graphics g, List<GatwWay.Interface.IRect> shapeList)
@@ -572,32 +572,32 @@ namespace GateWay.Data.Common
 
 
         private static unsafe void DrawOutLinePoint(Bitmap image,
-            List<byte[]> ExternPoint_Buffer, List<int> ExternPoint_Buffer_OkColor, List<int> ExternPoint_Buffer_NgColor, List<float> ExternPoint_Buffer_Opacity)
+            List<byte[]> buffers, List<int> okColors, List<int> ngColors, List<float> opacities)
         {
-            int OkColor = 0xFF00;
-            int NgColor = 0xFFFF00;
-            float OpacityA = 1f;
-            if (ExternPoint_Buffer != null)
+            int defaultOkColor = 0xFF00;
+            int defaultNgColor = 0xFFFF00;
+            float defaultOpacity = 1f;
+            if (buffers != null)
             {
                 // Each buffer is read as a packed array of these records. count = len/size, so
                 // trailing bytes that do not fill a whole record are ignored.
                 int size = System.Runtime.InteropServices.Marshal.SizeOf(typeof(IMVS_PATMATCH_POINT_INFO));
-                for (int k = 0; k < ExternPoint_Buffer.Count; k++)
+                for (int k = 0; k < buffers.Count; k++)
                 {
 
                     // When a per-buffer list is shorter than the buffer list, the defaults are
-                    // used: green for OK, the given NgColor, and full opacity. The RGB parts are
+                    // used: green for OK, defaultNgColor, and full opacity. The RGB parts are
                     // masked so that only the alpha from opacity applies.
-                    int okcolor = ExternPoint_Buffer_OkColor.Count > k ? ExternPoint_Buffer_OkColor[k] & 0x00FFFFFF : OkColor;
-                    int ngcolor = ExternPoint_Buffer_NgColor.Count > k ? ExternPoint_Buffer_NgColor[k] & 0x00FFFFFF : NgColor;
-                    float opacity = ExternPoint_Buffer_Opacity.Count > k ? ExternPoint_Buffer_Opacity[k] : OpacityA;
+                    int okRgb = okColors.Count > k ? okColors[k] & 0x00FFFFFF : defaultOkColor;
+                    int ngRgb = ngColors.Count > k ? ngColors[k] & 0x00FFFFFF : defaultNgColor;
+                    float opacity = opacities.Count > k ? opacities[k] : defaultOpacity;
                     int alpha = (int)(opacity * 255) << 24;
 
-                    int okColor = alpha | okcolor;
-                    int ngColor = alpha | ngcolor;
-                    int mindleColor = alpha | 0xff0000; //弄成红色了
+                    int okColor = alpha | okRgb;
+                    int ngColor = alpha | ngRgb;
+                    int middleColor = alpha | 0xff0000; //弄成红色了
 
-                    byte[] item = ExternPoint_Buffer[k];
+                    byte[] item = buffers[k];
 
 
                     if (item == null)
@@ -609,37 +609,37 @@ namespace GateWay.Data.Common
 
                     fixed (byte* polyPtr = item)
                     {
-                        ImageSaveHelper.IMVS_PATMATCH_POINT_INFO* Outlinepoint = (ImageSaveHelper.IMVS_PATMATCH_POINT_INFO*)polyPtr;
+                        ImageSaveHelper.IMVS_PATMATCH_POINT_INFO* point = (ImageSaveHelper.IMVS_PATMATCH_POINT_INFO*)polyPtr;
                         int count = len / size;
-                        int EachOutLineColorVal;
-                        int* pPpEachOutLineColorVal = &EachOutLineColorVal;
+                        int pointColor;
+                        int* pPointColor = &pointColor;
 
                         for (int i = 0; i < count; i++)
                         {
-                            int x = (int)Outlinepoint->MatchOutlineX;
+                            int x = (int)point->MatchOutlineX;
                             // Points outside the image are skipped. The pointer must still
                             // advance, or the next iteration would read the same record again.
-                            if (x < 0 || x >= image.Width) { Outlinepoint++; continue; }
-                            int y = (int)Outlinepoint->MatchOutlineY;
-                            if (y < 0 || y >= image.Height) { Outlinepoint++; continue; }
+                            if (x < 0 || x >= image.Width) { point++; continue; }
+                            int y = (int)point->MatchOutlineY;
+                            if (y < 0 || y >= image.Height) { point++; continue; }
 
                             // The score is truncated to an int. 0 draws the OK color, 1 draws the
                             // NG color, and every other value draws red.
-                            switch ((int)Outlinepoint->MatchOutlineScore)
+                            switch ((int)point->MatchOutlineScore)
                             {
                                 case 0:
-                                    *pPpEachOutLineColorVal = okColor;
+                                    *pPointColor = okColor;
                                     break;
                                 case 1:
-                                    *pPpEachOutLineColorVal = ngColor;
+                                    *pPointColor = ngColor;
                                     break;
                                 default:
-                                    *pPpEachOutLineColorVal = mindleColor;
+                                    *pPointColor = middleColor;
                                     break;
                             }
 
-                            Outlinepoint++;
-                            using (SolidBrush brush = GetColorFromInt(*pPpEachOutLineColorVal))
+                            point++;
+                            using (SolidBrush brush = GetColorFromInt(*pPointColor))
                             {
                                 image.SetPixel(x, y, brush.Color);
                             }
@@ -656,13 +656,13 @@ namespace GateWay.Data.Common
         /// Draws a 7-pixel cross (±3) centered on the point, with the coordinates truncated to
         /// ints.
         /// </summary>
-        private static void DrawPoint(Graphics g, float CenterX, float CenterY, int color)
+        private static void DrawPoint(Graphics g, float centerX, float centerY, int color)
         {
             using (SolidBrush brush = GetColorFromInt(color))
             using (Pen pen = new Pen(brush))
             {
-                g.DrawLine(pen, new System.Drawing.Point((int)CenterX, (int)CenterY - 3), new System.Drawing.Point((int)CenterX, (int)CenterY + 3));
-                g.DrawLine(pen, new System.Drawing.Point((int)CenterX - 3, (int)CenterY), new System.Drawing.Point((int)CenterX + 3, (int)CenterY));
+                g.DrawLine(pen, new System.Drawing.Point((int)centerX, (int)centerY - 3), new System.Drawing.Point((int)centerX, (int)centerY + 3));
+                g.DrawLine(pen, new System.Drawing.Point((int)centerX - 3, (int)centerY), new System.Drawing.Point((int)centerX + 3, (int)centerY));
             }
         }
 
@@ -700,7 +700,7 @@ namespace GateWay.Data.Common
             {
                 //绕中点旋转
                 // 坐标点
-                System.Drawing.Point point = new System.Drawing.Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2);
+                System.Drawing.Point center = new System.Drawing.Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2);
 
                 //给这个GraphicsPath添加一个矩形
                 gp.AddRectangle(rect);
@@ -712,8 +712,8 @@ namespace GateWay.Data.Common
                 float dcosAngle = (float)Math.Cos(ra);
                 // This translation keeps the center fixed. For example, with center (10,0) and
                 // 90°, dx=10 and dy=-10, and (10,0) maps back to itself.
-                float dx = (float)(point.X * (1 - Math.Cos(ra)) + point.Y * Math.Sin(ra));
-                float dy = (float)(point.Y * (1 - Math.Cos(ra)) - point.X * Math.Sin(ra));
+                float dx = (float)(center.X * (1 - Math.Cos(ra)) + center.Y * Math.Sin(ra));
+                float dy = (float)(center.Y * (1 - Math.Cos(ra)) - center.X * Math.Sin(ra));
 
                 //对当前的GraphicsPath应用旋转变换
                 gp.Transform(new System.Drawing.Drawing2D.Matrix(cosAngle, sinAngle, dsinAngle, dcosAngle, dx, dy));
@@ -763,25 +763,25 @@ namespace GateWay.Data.Common
                 return;
             }
             string content = text.Content;
-            float textHeigh = image.Width * 0.01f;
+            float textHeight = image.Width * 0.01f;
             // The font size is the larger of 1% of the image width and the requested FontSize,
             // then reset to 10 if it falls outside 10..1000. For example, width 2000 with FontSize
             // 12 gives 20.
-            if (text.FontSize > textHeigh)
+            if (text.FontSize > textHeight)
             {
-                textHeigh = text.FontSize;
+                textHeight = text.FontSize;
             }
-            if (textHeigh < 10 || textHeigh > 1000)
+            if (textHeight < 10 || textHeight > 1000)
             {
-                textHeigh = 10;
+                textHeight = 10;
             }
-            Font font = new Font("微软雅黑", textHeigh);
-            SizeF si = g.MeasureString(content, font);
+            Font font = new Font("微软雅黑", textHeight);
+            SizeF size = g.MeasureString(content, font);
 
             float x = text.PositionX;
             float y = text.PositionY + lastY;
-            float layoutWidth = si.Width;
-            float layoutHeight = si.Height;
+            float layoutWidth = size.Width;
+            float layoutHeight = size.Height;
             // Advances the shared offset by this text's measured height, so the next text in the
             // list is placed below it.
             lastY = lastY + layoutHeight;
@@ -819,29 +819,29 @@ namespace GateWay.Data.Common
         /// <param name="fileName">共享内存地址名称</param>
         /// <param name="nWidth">灰度图像宽度</param>
         /// <param name="nHeight">灰度图像高度</param>
-        /// <param name="npixelFormats">图像像素格式</param>
+        /// <param name="pixelFormat">图像像素格式</param>
         /// <returns>返回图像</returns>
-        public static byte[] GetImageBufferByFileName(string fileName, int nWidth, int nHeight, WinMedia.PixelFormat npixelFormats)
+        public static byte[] GetImageBufferByFileName(string fileName, int nWidth, int nHeight, WinMedia.PixelFormat pixelFormat)
         {
             // The image bytes start 16 bytes into the mapping. Only the first 4 bytes, a
             // little-endian Int32, are read here, as the image byte count.
-            int dataLelength = sizeof(int) * 4;
+            int headerLength = sizeof(int) * 4;
             IntPtr mapView = IntPtr.Zero;
             IntPtr handlePointer = IntPtr.Zero;
-            byte[] ImgBuffer = null;
+            byte[] imageBuffer = null;
             try
             {
                 //读取长度
                 byte[] lengthBuffer = new byte[4];
                 // The first view maps only the 4-byte length, so the size of the full view can be
                 // computed from it.
-                UInt32 nlength = (UInt32)lengthBuffer.Length;
+                UInt32 viewLength = (UInt32)lengthBuffer.Length;
                 handlePointer = GateWay.Util.MemoryHelper.OpenFileMapping(4, false, fileName);
                 if (handlePointer == IntPtr.Zero)
                 {
                     throw new Exception();
                 }
-                mapView = GateWay.Util.MemoryHelper.MapViewOfFile(handlePointer, 4, 0, 0, (IntPtr)nlength);
+                mapView = GateWay.Util.MemoryHelper.MapViewOfFile(handlePointer, 4, 0, 0, (IntPtr)viewLength);
                 if (mapView == IntPtr.Zero)
                 {
                     throw new Exception();
@@ -857,7 +857,7 @@ namespace GateWay.Data.Common
                 // A negative length is treated as a broken shared-memory block, as is a length
                 // that does not match Gray8 (w*h) or 3-channel (w*h*3) data.
                 if (imageBufferSize < 0) throw new Exception();
-                if (npixelFormats == WinMedia.PixelFormats.Gray8)
+                if (pixelFormat == WinMedia.PixelFormats.Gray8)
                 {
                     if (imageBufferSize != nWidth * nHeight) throw new Exception();
                 }
@@ -867,19 +867,19 @@ namespace GateWay.Data.Common
                 }
 
                 //读取buffer
-                nlength = (UInt32)(imageBufferSize + dataLelength);
-                mapView = GateWay.Util.MemoryHelper.MapViewOfFile(handlePointer, 4, 0, 0, (IntPtr)nlength);
+                viewLength = (UInt32)(imageBufferSize + headerLength);
+                mapView = GateWay.Util.MemoryHelper.MapViewOfFile(handlePointer, 4, 0, 0, (IntPtr)viewLength);
                 if (mapView == IntPtr.Zero)
                 {
                     throw new Exception();
                 }
-                ImgBuffer = GateWay.Util.ExternalCallHelper.IntPtr2Bytes(mapView + dataLelength, imageBufferSize);
+                imageBuffer = GateWay.Util.ExternalCallHelper.IntPtr2Bytes(mapView + headerLength, imageBufferSize);
             }
             catch (System.Exception)
             {
                 // Every failure, including a mapping that cannot be opened, comes back as null
                 // rather than an exception. Callers check for null.
-                ImgBuffer = null;
+                imageBuffer = null;
             }
             finally
             {
@@ -889,7 +889,7 @@ namespace GateWay.Data.Common
                 if (handlePointer != System.IntPtr.Zero)
                     GateWay.Util.MemoryHelper.CloseHandle(handlePointer);
             }
-            return ImgBuffer;
+            return imageBuffer;
         }
 
         /// <summary>
