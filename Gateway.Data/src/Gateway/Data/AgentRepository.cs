@@ -53,9 +53,7 @@ namespace Gateway.Data
 
             // Name plus root url may still match more than one row; only the first returned is
             // used, and no order is applied, so which one comes back is not fixed.
-            var agents = Query(a => a.Name == agentName && a.RootUrl == rootUrl);
-
-            agent = agents.FirstOrDefault();
+            agent = Query(a => a.Name == agentName && a.RootUrl == rootUrl).FirstOrDefault();
             // A null agent means no match; the out value is null whenever this returns false.
             return agent != null;
         }
@@ -69,9 +67,7 @@ namespace Gateway.Data
         public bool TryGetAgent(Guid id, out Agent agent)
         {
             // The id is expected to be unique, so at most one row should match.
-            var agents = Query(a => a.ID == id);
-
-            agent = agents.FirstOrDefault();
+            agent = Query(a => a.ID == id).FirstOrDefault();
 
             return agent != null;
         }

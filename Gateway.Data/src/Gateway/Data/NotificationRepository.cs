@@ -18,14 +18,12 @@ namespace Gateway.Data
 
         public override IEnumerable<Notification> Query( Expression<Func<Notification, bool>> filter, params Expression<Func<Notification, object>>[] subSelector )
         {
-            var notifications = base.Query( filter, subSelector );
-            return Deserialize( notifications );
+            return Deserialize( base.Query( filter, subSelector ) );
         }
 
         public override IEnumerable<Notification> GetAll( params Expression<Func<Notification, object>>[] subSelector )
         {
-            var notifications = base.GetAll( subSelector );
-            return Deserialize( notifications );
+            return Deserialize( base.GetAll( subSelector ) );
         }
 
         public override void Save( Notification notif )
@@ -35,8 +33,7 @@ namespace Gateway.Data
             {
                 serializer.Serialize( mstr, notif.NotificationObject );
                 mstr.Position = 0;
-                var strReader = new StreamReader( mstr );
-                notif.Notif = strReader.ReadToEnd();
+                notif.Notif = new StreamReader( mstr ).ReadToEnd();
             }
             base.Save( notif );
         }

@@ -13,8 +13,7 @@ namespace Gateway.Data.Migrations
         public Configuration()
         {
             this.AutomaticMigrationsEnabled = false;
-            var migrator = new DbMigrator( this );
-            _pendingMigrations = migrator.GetPendingMigrations().Any();
+            _pendingMigrations = new DbMigrator( this ).GetPendingMigrations().Any();
         }
 
         protected override void Seed( GatewayContext context )
