@@ -267,16 +267,14 @@ namespace GateWay.Data.Common
                                     float lastY = 0f;
                                     foreach (var element in item as List<object>)
                                     {
-                                        Data.ShapeDefine.Text text = element as Data.ShapeDefine.Text;
-                                        DrawText(g, img, text, ref lastY);
+                                        DrawText(g, img, element as Data.ShapeDefine.Text, ref lastY);
                                     }
                                 }
                                 else if (type == typeof(Data.ShapeDefine.Circle))  //绘制圆形
                                 {
                                     foreach (var element in item as List<object>)
                                     {
-                                        Data.ShapeDefine.Circle circle = element as Data.ShapeDefine.Circle;
-                                        DrawCircle(g, circle);
+                                        DrawCircle(g, element as Data.ShapeDefine.Circle);
                                     }
 
                                 }
@@ -284,8 +282,7 @@ namespace GateWay.Data.Common
                                 {
                                     foreach (var element in item as List<object>)
                                     {
-                                        Data.ShapeDefine.Line line = element as Data.ShapeDefine.Line;
-                                        DrawLine(g, line);
+                                        DrawLine(g, element as Data.ShapeDefine.Line);
                                     }
 
                                 }
@@ -293,8 +290,7 @@ namespace GateWay.Data.Common
                                 {
                                     foreach (var element in item as List<object>)
                                     {
-                                        Data.ShapeDefine.Rect rect = element as Data.ShapeDefine.Rect;
-                                        DrawRect(g, img, rect);
+                                        DrawRect(g, img, element as Data.ShapeDefine.Rect);
                                     }
 
                                 }
@@ -432,8 +428,7 @@ namespace GateWay.Data.Common
         {
             System.Drawing.Brush penBrush = GetColorFromInt(color);
             Pen pen = new Pen(penBrush);
-            Vector vec = new Vector(vectorX,  vectorY);
-            var direction = vec ;
+            Vector direction = new Vector(vectorX,  vectorY);
             direction.Normalize();
             // A zero vector normalizes to NaN, so nothing is drawn for it.
             if (double.IsNaN(direction.X) || double.IsNaN(direction.Y))
@@ -447,7 +442,6 @@ namespace GateWay.Data.Common
 
             float textHeight = 7f;
 
-            float measureH = content.Length*textHeight;
             float x = (float)tip.X;
             float y = (float)tip.Y;
             float layoutWidth = content.Length * (textHeight+40);

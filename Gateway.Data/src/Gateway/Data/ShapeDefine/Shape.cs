@@ -130,9 +130,8 @@ namespace GateWay.Data.ShapeDefine
             int r = ((val >> 16) & 0xFF);
             int g = ((val >> 8) & 0xFF);
             int b = (val & 0xFF);
-            System.Windows.Media.SolidColorBrush brush = new System.Windows.Media.SolidColorBrush(
+            return new System.Windows.Media.SolidColorBrush(
                 System.Windows.Media.Color.FromArgb((byte)a, (byte)r, (byte)g, (byte)b));
-            return brush;
         }
 
         /// <summary>
