@@ -192,7 +192,7 @@ namespace GateWay.Data.Common
             {
                 System.Runtime.InteropServices.Marshal.Copy(rgbBuffer, num, scan0, 3 * width);
                 num += 3 * width;
-                scan0 = (IntPtr)(scan0 + stride);
+                scan0 = scan0 + stride;
             }
             bitmap.UnlockBits(bitmapData);
             return bitmap;
@@ -382,7 +382,7 @@ namespace GateWay.Data.Common
                 if (controlImage != null)
                 {
                     //尺寸矫正
-                    float scale = (float)(imageData.Width) / (float)(controlImage.Width);
+                    float scale = (float)(imageData.Width) / controlImage.Width;
                     int canvasWidth = imageData.Width;
                     int canvasHeight = imageData.Height + (int)(controlImage.Height * scale);
                     roiImg = new Bitmap(canvasWidth, canvasHeight);
@@ -722,7 +722,7 @@ namespace GateWay.Data.Common
         private static void DrawLine(Graphics g, GateWay.Data.ShapeDefine.Line line)
         {
             System.Drawing.SolidBrush brush = GetColorFromInt(line.Color);
-            System.Drawing.Pen pen = new Pen(brush, (float)(line.StrokeThickness));
+            System.Drawing.Pen pen = new Pen(brush, line.StrokeThickness);
             if (line.IsDashed)
             {
                 pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Custom;  //先设置虚线样式  
