@@ -27,7 +27,7 @@ namespace Gateway.Business.Reporting
 		private readonly INotificationService _notificationService;
 
 		private readonly ILoggerFactoryView _loggerFactoryView;
-		private readonly DictionaryAdapter _listenerConfiguration;
+		private readonly DictionaryAdapter _reporterConfiguration;
 
 		private bool _isDisposed;
 		#endregion
@@ -41,7 +41,7 @@ namespace Gateway.Business.Reporting
 			_safeAsyncReportSenders = new ConcurrentDictionary<IReporterView, SafeAsyncReportSender>();
 
 			_loggerFactoryView = new LoggerFactoryAdapter(LoggerHelper.LoggerFactory);
-			_listenerConfiguration = new DictionaryAdapter(new Dictionary());
+			_reporterConfiguration = new DictionaryAdapter(new Dictionary());
 
 			// Only a warning: with no reporters, Report still succeeds and posts nothing.
 			if (!_pluginRepository.ResolveAll<IReporterView>().Any())
@@ -91,9 +91,9 @@ namespace Gateway.Business.Reporting
 			// Set first, so queue failures while the senders stop are skipped; Report throws once
 			// this is true.
 			_isDisposed = true;
-			foreach (KeyValuePair<IReporterView, SafeAsyncReportSender> reporterView in _safeAsyncReportSenders)
+			foreach (KeyValuePair<IReporterView, SafeAsyncReportSender> entry in _safeAsyncReportSenders)
 			{
-				reporterView.Value.Stop();
+				entry.Value.Stop();
 			}
 			
 			// Senders are stopped before clearing, so none is left running without a reference.
@@ -144,7 +144,7 @@ namespace Gateway.Business.Reporting
 				// so a failing plugin never blocks construction.
 				if (!plugin.IsInitialized)
 				{
-					plugin.Initialize(_loggerFactoryView, _listenerConfiguration);
+					plugin.Initialize(_loggerFactoryView, _reporterConfiguration);
 				}
 			}
 			catch (Exception ex)
