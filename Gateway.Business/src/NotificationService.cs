@@ -19,9 +19,9 @@ namespace Gateway.Business
         private static readonly ILogger Logger = LoggerHelper.GetLogger(typeof(NotificationService));
         private readonly IUnitOfWorkFactory _unitOfWorkFactory;
 
-        public NotificationService(IUnitOfWorkFactory rep)
+        public NotificationService(IUnitOfWorkFactory unitOfWorkFactory)
         {
-            _unitOfWorkFactory = rep;
+            _unitOfWorkFactory = unitOfWorkFactory;
         }
 
         #region INotificationService Members
