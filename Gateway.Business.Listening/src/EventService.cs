@@ -80,7 +80,7 @@ namespace Gateway.Business.Listening
                 // A missing listener is passed as null; Register then throws and the startup path
                 // deletes that wait.
                 return unitOfWork.EventRepository.GetAll()
-                    .Select(a => new EventBu(GetListener(a.ListenerName, initializeListeners), a, _unitOfWorkFactory, _workflowService))
+                    .Select(entity => new EventBu(GetListener(entity.ListenerName, initializeListeners), entity, _unitOfWorkFactory, _workflowService))
                     .ToList(); // to avoid deferred execution, so predicate will not be evaluated when listeners will not be initialized yet
             }
         }
