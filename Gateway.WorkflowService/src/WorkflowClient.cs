@@ -176,9 +176,9 @@ namespace Gateway.WorkflowService {
 				return true;
 			}
 
-			var communicationException = genericException as EndpointNotFoundException;
-			if (communicationException != null)
-				specificException = new UnreachableServiceException(communicationException);
+			var endpointNotFoundException = genericException as EndpointNotFoundException;
+			if (endpointNotFoundException != null)
+				specificException = new UnreachableServiceException(endpointNotFoundException);
 			if (specificException != null)
 				return true;
 
