@@ -40,8 +40,7 @@ namespace Gateway.Business.Listening
             var listener = GetListener(listenerName, true);
             if (listener == null)
             {
-                var message = "Could not find a listener with the provided name among the registered listener plugins. ";
-                throw new ArgumentException(message, "listenerName");
+                throw new ArgumentException("Could not find a listener with the provided name among the registered listener plugins. ", "listenerName");
             }
             // The incoming pairs are copied into a Dictionary before EventBu clones them again.
             return new EventBu(listener, new Dictionary(criteria), _unitOfWorkFactory, workflowInstanceKey, callbackUrl, callbackOperation, _workflowService);

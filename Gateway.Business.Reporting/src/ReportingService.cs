@@ -63,8 +63,7 @@ namespace Gateway.Business.Reporting
 				throw new ObjectDisposedException(ToString());
 			}
 
-			IEnumerable<IReporterView> reporters = _pluginRepository.ResolveAll<IReporterView>();
-			foreach (IReporterView reporter in reporters)
+			foreach (IReporterView reporter in _pluginRepository.ResolveAll<IReporterView>())
 			{
 				SafeAsyncReportSender reportSender;
 				// Covers reporters resolved after construction; a sender that loses the TryAdd race
@@ -104,8 +103,7 @@ namespace Gateway.Business.Reporting
 		#region Helper methods
 		private void SetupReporters()
 		{
-			IEnumerable<IReporterView> reporters = _pluginRepository.ResolveAll<IReporterView>();
-			foreach (IReporterView reporter in reporters)
+			foreach (IReporterView reporter in _pluginRepository.ResolveAll<IReporterView>())
 			{
 				_safeAsyncReportSenders.TryAdd(reporter, CreateSender(reporter));
 			}

@@ -22,27 +22,21 @@ namespace Gateway.Business.Routing
             // valid.
             if (workflowInstanceKey == null) throw new ArgumentNullException("workflowInstanceKey");
 
-            var agent = GetAgent(routingInfo);
-
-            agent.Execute(message, workflowInstanceKey);
+            GetAgent(routingInfo).Execute(message, workflowInstanceKey);
         }
 
         public void RouteCancel(IDictionary<string, string> routingInfo, string message, string workflowInstanceKey)
         {
             if (workflowInstanceKey == null) throw new ArgumentNullException("workflowInstanceKey");
 
-            var agent = GetAgent(routingInfo);
-
-            agent.Cancel(message, workflowInstanceKey);
+            GetAgent(routingInfo).Cancel(message, workflowInstanceKey);
         }
 
         public void RouteNotify(IDictionary<string, string> routingInfo, string eventName, string message, string workflowInstanceKey)
         {
             if (workflowInstanceKey == null) throw new ArgumentNullException("workflowInstanceKey");
 
-            var agent = GetAgent(routingInfo);
-
-            agent.Notify(eventName, message, workflowInstanceKey);
+            GetAgent(routingInfo).Notify(eventName, message, workflowInstanceKey);
         }
 
         private IAgentBu GetAgent(IDictionary<string, string> routingInfo)
@@ -57,8 +51,7 @@ namespace Gateway.Business.Routing
             // there.
             if (!_agentService.TryGetAgentByName(agentName, out agent))
             {
-                var message = string.Format("There no agent with the provided name '{0}'.", agentName);
-                throw new ArgumentException(message, "routingInfo");
+                throw new ArgumentException(string.Format("There no agent with the provided name '{0}'.", agentName), "routingInfo");
             }
 
             return agent;

@@ -84,8 +84,7 @@ namespace Gateway.Business
             using (IUnitOfWork uow = _unitOfWorkFactory.Create(false))
             {
                 Agent a;
-                bool success = uow.AgentRepository.TryGetAgent(id, out a);
-                if (!success)
+                if (!uow.AgentRepository.TryGetAgent(id, out a))
                     return false;
                 agent = new AgentBu(a, _unitOfWorkFactory, _publisherService, _workflowService);
                 return true;
@@ -127,11 +126,10 @@ namespace Gateway.Business
             agent = null;
             using (IUnitOfWork uow = _unitOfWorkFactory.Create(false))
             {
-                IAgentRepository repository = uow.AgentRepository;
                 Agent result;
                 // The URL is compared in its string form, so it must be formatted the same way as
                 // RootUrl was when the agent was stored.
-                if (!repository.TryGetAgent(agentName, rootUrl.ToString(), out result))
+                if (!uow.AgentRepository.TryGetAgent(agentName, rootUrl.ToString(), out result))
                     return false;
 
                 agent = new AgentBu(result, _unitOfWorkFactory, _publisherService, _workflowService);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq.Expressions;
 using Gateway.Core;
 using Gateway.Data;
 using ProjectBase.Data.Exceptions;
@@ -38,13 +37,9 @@ namespace Gateway.Business
 
         public IEnumerable<INotification> GetNotifications(string name)
         {
-            INotificationRepository repository = _unitOfWorkFactory.Create(false).NotificationRepository;
-
             // Names are compared for equality in the query; how case is treated depends on the
             // repository.
-            Expression<Func<Notification, bool>> predicate = n => n.Name == name;
-
-            return repository.Query(predicate);
+            return _unitOfWorkFactory.Create(false).NotificationRepository.Query(n => n.Name == name);
         }
 
         /// <summary>

@@ -55,9 +55,8 @@ namespace Gateway.Business
             var enumerable = publishers as IPublisherView[] ?? publishers.ToArray();
             if (publishers == null || !enumerable.Any())
             {
-                var err = "Could not find a publisher: there is no publisher registered." + Environment.NewLine +
-                          " Publisher add-in should be located in the add-in directory (See config file).";
-                Logger.LogWarn(err);
+                Logger.LogWarn("Could not find a publisher: there is no publisher registered." + Environment.NewLine +
+                               " Publisher add-in should be located in the add-in directory (See config file).");
             }
         }
 
@@ -101,7 +100,7 @@ namespace Gateway.Business
             /// </summary>
             public static AgentInfo Create(string rootUrl, string statusUrl, Agent agent)
             {
-                var info = new AgentInfo
+                return new AgentInfo
                 {
                     JobRootEndpoint = rootUrl, 
                     StatusUrl = statusUrl,
@@ -111,7 +110,6 @@ namespace Gateway.Business
                     SessionId = string.Empty,
                     SerialNumber = string.Empty
                 };
-                return info;
             }
 
             public override string ToString()
@@ -151,8 +149,7 @@ namespace Gateway.Business
             // nothing.
             if (publishers == null)
             {
-                string err = "Could not publish: there is no publisher registered. Please check that at least one publisher add-in in the add-in folder.";
-                throw new InvalidOperationException(err);
+                throw new InvalidOperationException("Could not publish: there is no publisher registered. Please check that at least one publisher add-in in the add-in folder.");
             }
             Uri statusUri;
             if (!TryGenerateStatusUrl(this._agentStatusRootUri, agent.ID, out statusUri))
@@ -209,8 +206,7 @@ namespace Gateway.Business
             var root = statusRootUri.ToString()
                 .TrimEnd(new[] {'/', '\\'});
 
-            var val = string.Format("{0}/{1}", root, agentGuid);
-            return Uri.TryCreate(val, UriKind.Absolute, out statusUri);
+            return Uri.TryCreate(string.Format("{0}/{1}", root, agentGuid), UriKind.Absolute, out statusUri);
         }
     }
 }

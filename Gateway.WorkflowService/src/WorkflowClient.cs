@@ -103,8 +103,7 @@ namespace Gateway.WorkflowService {
 		public void Resume(Dictionary dictionary, string workflowInstanceKey, string callbackOperation) {
 			// The dictionary is serialized to XML text and then parsed back through the same
 			// validation as the string overload.
-			var parameters = XmlHelper.Value.Serialize(dictionary, false);
-			var node = ParseParameters(parameters);
+			var node = ParseParameters(XmlHelper.Value.Serialize(dictionary, false));
 			try {
 				_workflowResumeClient.Resume(callbackOperation, workflowInstanceKey, new[] {node});
 			} catch (Exception exception) {
