@@ -67,13 +67,13 @@ namespace Gateway.DependencyInjection
             _container.RegisterType<IEventService, EventService>(new ContainerControlledLifetimeManager());
 
             //pass root url to publisher service.
-            var publisherService = new InjectionConstructor(_settings.RootUrl, _settings.AgentStatusRootUrl, _settings.ServicePort, _settings.PluginRepository);
-            _container.RegisterType<IPublisherService, PublisherService>(new ContainerControlledLifetimeManager(), publisherService);
+            var publisherServiceConstructor = new InjectionConstructor(_settings.RootUrl, _settings.AgentStatusRootUrl, _settings.ServicePort, _settings.PluginRepository);
+            _container.RegisterType<IPublisherService, PublisherService>(new ContainerControlledLifetimeManager(), publisherServiceConstructor);
 
             // The workflow service is resolved as the shared instance; the final true is a fixed
             // constructor argument.
-            var agentService = new InjectionConstructor(new ResolvedParameter<IUnitOfWorkFactory>(), new ResolvedParameter<IPublisherService>(), new ResolvedParameter<IWorkflowService>(), true);
-            _container.RegisterType<IAgentService, AgentService>(new ContainerControlledLifetimeManager(), agentService);
+            var agentServiceConstructor = new InjectionConstructor(new ResolvedParameter<IUnitOfWorkFactory>(), new ResolvedParameter<IPublisherService>(), new ResolvedParameter<IWorkflowService>(), true);
+            _container.RegisterType<IAgentService, AgentService>(new ContainerControlledLifetimeManager(), agentServiceConstructor);
 
             _container.RegisterType<IReportingService, ReportingService>(new ContainerControlledLifetimeManager());
 

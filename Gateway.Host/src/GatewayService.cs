@@ -50,7 +50,7 @@ namespace Gateway.Host
         /// <summary>
         /// Pause between database connection attempts while waiting for the database to come up.
         /// </summary>
-        private static readonly TimeSpan DbReadyTimeout = TimeSpan.FromSeconds(5);
+        private static readonly TimeSpan DbRetryDelay = TimeSpan.FromSeconds(5);
 
         /// <summary>
         /// The time to wait for the host to start.
@@ -262,8 +262,8 @@ namespace Gateway.Host
 
                         // Captured into a local so the task uses this host even if _host is
                         // cleared later.
-                        var localHost = _host;
-                        Task task = Task.Factory.StartNew(() => localHost.Start(_listenerOn), cancellationToken);
+                        var host = _host;
+                        Task task = Task.Factory.StartNew(() => host.Start(_listenerOn), cancellationToken);
                         // Logs start failures only. The same exception also comes out of task.Wait
                         // below and lands in the catch.
                         task.ContinueWith(
@@ -449,13 +449,13 @@ namespace Gateway.Host
                     {
                         Logger.LogErrorFormat(
                             "The database for persisting the workflow is not available. Check that the Db is accessible with the provided credentials and in particular, when using mirroring, that the DB Instance is principal. Will try again in {0} sec.{1}{2}",
-                            DbReadyTimeout.TotalSeconds,
+                            DbRetryDelay.TotalSeconds,
                             Environment.NewLine,
                             e.Message);
 
                         // Returns early when the token is cancelled. The check at the top of the
                         // loop then throws.
-                        cancellationToken.WaitHandle.WaitOne(DbReadyTimeout);
+                        cancellationToken.WaitHandle.WaitOne(DbRetryDelay);
                     }
                 }
             }

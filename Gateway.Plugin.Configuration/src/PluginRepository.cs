@@ -9,7 +9,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ProjectBase.Logging;
-using Logger = ProjectBase.Tools.Logging.Wrapper.ILogger;
+using ILogger = ProjectBase.Tools.Logging.Wrapper.ILogger;
 
 namespace Gateway.Plugin.Configuration
 {
@@ -25,9 +25,9 @@ namespace Gateway.Plugin.Configuration
         /// construction can block for up to about 240 seconds.
         /// </summary>
         private static readonly TimeSpan RebuildTimeout = TimeSpan.FromSeconds(120);
-        private static readonly TimeSpan InstanciateTimeout = TimeSpan.FromSeconds(120);
+        private static readonly TimeSpan InstantiateTimeout = TimeSpan.FromSeconds(120);
 
-        private static readonly Logger Logger = LoggerHelper.GetLogger(typeof(PluginRepository));
+        private static readonly ILogger Logger = LoggerHelper.GetLogger(typeof(PluginRepository));
 
         private readonly string _pipelineStoreLocation;
 
@@ -71,7 +71,7 @@ namespace Gateway.Plugin.Configuration
 
             // The token only stops the task from starting if cancelled first; a rebuild already
             // running keeps going after the timeout.
-            var cancellationToken = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
             var stopWatch = new Stopwatch();
 
             Func<String[]> rebuildPipelineStoreAction = () => { return AddInStore.Rebuild(_pipelineStoreLocation); };
@@ -82,11 +82,11 @@ namespace Gateway.Plugin.Configuration
 
             // The rebuild runs on a task so the constructor can stop waiting after RebuildTimeout
             // instead of blocking indefinitely.
-            var rebuildPipelineStoreTask = Task.Factory.StartNew(rebuildPipelineStoreAction, cancellationToken.Token);
+            var rebuildTask = Task.Factory.StartNew(rebuildPipelineStoreAction, cancellationTokenSource.Token);
 
             // This continuation only logs; a fault still surfaces as an AggregateException when
             // Result is read below.
-            rebuildPipelineStoreTask.ContinueWith(t =>
+            rebuildTask.ContinueWith(t =>
             {
                 if (t.IsFaulted)
                 {
@@ -99,7 +99,7 @@ namespace Gateway.Plugin.Configuration
                 }
             });
 
-            if (!rebuildPipelineStoreTask.Wait(RebuildTimeout))
+            if (!rebuildTask.Wait(RebuildTimeout))
             {
                 var msg = string.Format(CultureInfo.InvariantCulture,
                     "Could not rebuild the addin store located at '{0}' after {1} sec. The service must be restarted.",
@@ -111,7 +111,7 @@ namespace Gateway.Plugin.Configuration
             stopWatch.Stop();
             // Reading Result rethrows a rebuild failure as an AggregateException, so a faulted
             // rebuild aborts construction here.
-            OutputWarnings(rebuildPipelineStoreTask.Result);
+            OutputWarnings(rebuildTask.Result);
 
             Logger.LogDebugFormat("Rebuilt the addin store located at '{0}' completed in {1} sec.", _pipelineStoreLocation,
                 stopWatch.Elapsed.TotalSeconds);
@@ -125,9 +125,9 @@ namespace Gateway.Plugin.Configuration
             stopWatch.Reset();
             stopWatch.Start();
 
-            rebuildPipelineStoreTask = Task.Factory.StartNew(rebuildPluginsAction, cancellationToken.Token);
+            rebuildTask = Task.Factory.StartNew(rebuildPluginsAction, cancellationTokenSource.Token);
 
-            rebuildPipelineStoreTask.ContinueWith(t =>
+            rebuildTask.ContinueWith(t =>
             {
                 if (t.IsFaulted)
                 {
@@ -140,19 +140,19 @@ namespace Gateway.Plugin.Configuration
                 }
             });
 
-            if (!rebuildPipelineStoreTask.Wait(RebuildTimeout))
+            if (!rebuildTask.Wait(RebuildTimeout))
             {
                 var msg = string.Format(CultureInfo.InvariantCulture,
                     "Could not rebuild the addins located at '{0}' after {1} sec. The service must be restarted.",
                     _addInPath,
                     RebuildTimeout.TotalSeconds);
                 Logger.LogError(msg);
-                cancellationToken.Cancel();
+                cancellationTokenSource.Cancel();
                 throw new PluginException(msg);
             }
 
             stopWatch.Stop();
-            OutputWarnings(rebuildPipelineStoreTask.Result);
+            OutputWarnings(rebuildTask.Result);
 
             Logger.LogDebugFormat("Rebuilt the addins located at '{0}' completed in {1} sec.", _addInPath, stopWatch.Elapsed.TotalSeconds);
 
@@ -214,8 +214,8 @@ namespace Gateway.Plugin.Configuration
                     return plugins.Cast<object>().ToList();
                 };
 
-                var cancellationToken = new CancellationTokenSource();
-                var instantiatePluginTask = Task.Factory.StartNew(instantiatePluginAction, cancellationToken.Token);
+                var cancellationTokenSource = new CancellationTokenSource();
+                var instantiatePluginTask = Task.Factory.StartNew(instantiatePluginAction, cancellationTokenSource.Token);
 
                 instantiatePluginTask.ContinueWith(t =>
                 {
@@ -231,11 +231,11 @@ namespace Gateway.Plugin.Configuration
                 });
 
                 // Activations are serialized under the lock, so a slow type holds up every other
-                // uncached type for up to InstanciateTimeout.
-                if (!instantiatePluginTask.Wait(InstanciateTimeout))
+                // uncached type for up to InstantiateTimeout.
+                if (!instantiatePluginTask.Wait(InstantiateTimeout))
                 {
-                    var msg = string.Format(CultureInfo.InvariantCulture, "Could not instanciate the addins for type '{0}' in {1} sec.", typeof(T), InstanciateTimeout.TotalSeconds);
-                    cancellationToken.Cancel();
+                    var msg = string.Format(CultureInfo.InvariantCulture, "Could not instanciate the addins for type '{0}' in {1} sec.", typeof(T), InstantiateTimeout.TotalSeconds);
+                    cancellationTokenSource.Cancel();
                     // The activation keeps running; what it activates is never cached, so it is shut down.
                     instantiatePluginTask.ContinueWith(t => t.Result.ForEach(plugin => TryShutdownAddin(plugin)), TaskContinuationOptions.OnlyOnRanToCompletion);
                     Logger.LogError(msg);
@@ -273,19 +273,19 @@ namespace Gateway.Plugin.Configuration
                     _plugins.TryRemove(type, out plugins);
                     // Shutdown failures are logged and skipped, so every remaining instance is
                     // still attempted.
-                    for (int i = 0, p = plugins.Count; i < p; i++)
+                    for (int i = 0, count = plugins.Count; i < count; i++)
                     {
                         var plugin = plugins[i];
-                        Logger.LogDebugFormat("Stopping instance {0}/{1} of type '{2}'...", i, p, plugin.GetType());
+                        Logger.LogDebugFormat("Stopping instance {0}/{1} of type '{2}'...", i, count, plugin.GetType());
 
-                        Logger.LogDebugFormat("Shutting down the instance {0}/{1} of type '{2}'...", i, p, plugin.GetType());
+                        Logger.LogDebugFormat("Shutting down the instance {0}/{1} of type '{2}'...", i, count, plugin.GetType());
                         if (TryShutdownAddin(plugin))
                         {
-                            Logger.LogDebugFormat("The instance {0}/{1} of type '{2}' has been properly shut down.", i, p, plugin.GetType());
+                            Logger.LogDebugFormat("The instance {0}/{1} of type '{2}' has been properly shut down.", i, count, plugin.GetType());
                         }
                         else
                         {
-                            Logger.LogWarnFormat("The instance {0}/{1} of type '{2}' could not be properly shut down.", i, p, plugin.GetType());
+                            Logger.LogWarnFormat("The instance {0}/{1} of type '{2}' could not be properly shut down.", i, count, plugin.GetType());
                         }
                     }
                     Logger.LogDebugFormat("Plugin '{0}' has been successfully disposed.", type);
@@ -316,7 +316,7 @@ namespace Gateway.Plugin.Configuration
         {
             try
             {
-                var cancellationToken = new CancellationTokenSource();
+                var cancellationTokenSource = new CancellationTokenSource();
 
                 Action shutdownAddInAction = () =>
                 {
@@ -326,7 +326,7 @@ namespace Gateway.Plugin.Configuration
                     addInController.Shutdown();
                 };
 
-                var shutdownTask = Task.Factory.StartNew(shutdownAddInAction, cancellationToken.Token);
+                var shutdownTask = Task.Factory.StartNew(shutdownAddInAction, cancellationTokenSource.Token);
 
                 shutdownTask.ContinueWith(t =>
                 {
