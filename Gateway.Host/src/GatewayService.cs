@@ -384,16 +384,14 @@ namespace Gateway.Host
             Logger.LogInfoFormat("Service Configuration: add-in path: '{0}'", pluginsPath);
             Logger.LogInfoFormat("Service Configuration: pipeline path: '{0}'", pipelinePath);
 
-            var containerSettings = new ContainerSettings(servicesPort, rootServiceUri, statusRootUri, pipelinePath, pluginsPath);
-            return containerSettings;
+            return new ContainerSettings(servicesPort, rootServiceUri, statusRootUri, pipelinePath, pluginsPath);
         }
 
         private static bool TryGetRootServiceUri(out Uri uri)
         {
             int servicesPort = GetSetting(GatewayServicePortSettingName, int.Parse);
 
-            string uriString = string.Format(CultureInfo.InvariantCulture, "http://{0}:{1}/", LocalHost, servicesPort);
-            uri = new Uri(uriString);
+            uri = new Uri(string.Format(CultureInfo.InvariantCulture, "http://{0}:{1}/", LocalHost, servicesPort));
             return true;
         }
 
@@ -407,8 +405,7 @@ namespace Gateway.Host
 
             if (text == null)
             {
-                string message = string.Format("Could not find the setting '{0}'", settingName);
-                throw new InvalidOperationException(message);
+                throw new InvalidOperationException(string.Format("Could not find the setting '{0}'", settingName));
             }
 
             try
@@ -417,8 +414,7 @@ namespace Gateway.Host
             }
             catch (Exception e)
             {
-                var message = string.Format("Could not parse '{0}' setting", settingName);
-                throw new Exception(message, e);
+                throw new Exception(string.Format("Could not parse '{0}' setting", settingName), e);
             }
         }
 

@@ -244,11 +244,9 @@ namespace Gateway.Host
         private static ExceptionResponse CreateExceptionResponse(Exception e, string errorCode)
         {
             // The stack trace stays in the log; clients get the error code and message only.
-            var responseStatus = DtoUtils.CreateResponseStatus(errorCode, e.Message);
-
             return new ExceptionResponse
             {
-                ResponseStatus = responseStatus
+                ResponseStatus = DtoUtils.CreateResponseStatus(errorCode, e.Message)
             };
         }
     }

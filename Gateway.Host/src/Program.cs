@@ -53,13 +53,11 @@ namespace Gateway.Host
                                 sc.ConstructUsing(name => service = new GatewayService(GatewayServiceDisplayName));
                                 sc.WhenStarted((s, hostControl) =>
                                                     {
-                                                        var started = s.Start(hostControl);
-                                                        return started;
+                                                        return s.Start(hostControl);
                                                     });
                                 sc.WhenStopped((s, hostControl) =>
                                                     {
-                                                        var stopped = s.Stop(hostControl);
-                                                        return stopped;
+                                                        return s.Stop(hostControl);
                                                     });
                             });
 

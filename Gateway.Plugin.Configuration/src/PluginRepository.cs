@@ -51,8 +51,7 @@ namespace Gateway.Plugin.Configuration
             }
             if (!Directory.Exists(pipelineStoreLocation))
             {
-                var msg = string.Format("The provided pipeline location does not exists: '{0}'.", pipelineStoreLocation);
-                throw new ArgumentException(msg, "pipelineStoreLocation");
+                throw new ArgumentException(string.Format("The provided pipeline location does not exists: '{0}'.", pipelineStoreLocation), "pipelineStoreLocation");
             }
             if (addInPath == null)
             {
@@ -60,8 +59,7 @@ namespace Gateway.Plugin.Configuration
             }
             if (!Directory.Exists(addInPath))
             {
-                var msg = string.Format("The provided add-in location does not exists: '{0}'.", addInPath);
-                throw new ArgumentException(msg, "addInPath");
+                throw new ArgumentException(string.Format("The provided add-in location does not exists: '{0}'.", addInPath), "addInPath");
             }
 
             _lock = new object();
@@ -265,8 +263,7 @@ namespace Gateway.Plugin.Configuration
                     return;
                 }
                 _disposed = true;
-                var pluginTypes = _plugins.Keys.ToList();
-                foreach (var type in pluginTypes)
+                foreach (var type in _plugins.Keys.ToList())
                 {
                     Logger.LogDebugFormat("Disposing plugin '{0}'", type);
                     List<object> plugins;
@@ -322,8 +319,7 @@ namespace Gateway.Plugin.Configuration
                 {
                     // Shutdown goes through the add-in's controller, which unloads its isolation
                     // boundary rather than only releasing the proxy.
-                    var addInController = AddInController.GetAddInController(addIn);
-                    addInController.Shutdown();
+                    AddInController.GetAddInController(addIn).Shutdown();
                 };
 
                 var shutdownTask = Task.Factory.StartNew(shutdownAddInAction, cancellationTokenSource.Token);

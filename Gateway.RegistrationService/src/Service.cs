@@ -6,7 +6,6 @@ using Gateway.DependencyInjection;
 using Gateway.RegistrationService.Model;
 using ProjectBase.Logging;
 using ServiceStack.ServiceInterface;
-using ILoggingFactory=ProjectBase.Tools.Logging.Wrapper.ILoggerFactory;
 using ILogger=ProjectBase.Tools.Logging.Wrapper.ILogger;
 
 namespace Gateway.RegistrationService
@@ -93,8 +92,7 @@ namespace Gateway.RegistrationService
             {
                 //Validate
                 Uri rootUri;
-                bool isAbsoluteUri = Uri.TryCreate(request.RootUrl, UriKind.Absolute, out rootUri);
-                if (!isAbsoluteUri)
+                if (!Uri.TryCreate(request.RootUrl, UriKind.Absolute, out rootUri))
                 {
                     throw new ArgumentException("The provided RootUrl is not an absolute Uri.");
                 }
@@ -172,12 +170,10 @@ namespace Gateway.RegistrationService
             _agentService = _container.Resolve<IAgentService>();
             if (_agentService == null)
             {
-                string errorMessage = "Could not resolve the agent service. Make sure that the container is properly configured.";
-                throw new InvalidOperationException(errorMessage);
+                throw new InvalidOperationException("Could not resolve the agent service. Make sure that the container is properly configured.");
 
             }
-            ILoggingFactory loggerFactory = LoggerHelper.LoggerFactory;
-            this._logger = loggerFactory.GetLogger(this.GetType());
+            this._logger = LoggerHelper.LoggerFactory.GetLogger(this.GetType());
         }
 
         #endregion

@@ -54,9 +54,7 @@ namespace Gateway.ReportingService
             _reportingService.Report(info.AgentName, info.Info);
 
             // The acknowledgement carries no data; the client only learns the report was accepted.
-            var response = new ReportingInfoResponse();
-
-            return response;
+            return new ReportingInfoResponse();
         }
 
         #region Private methods
