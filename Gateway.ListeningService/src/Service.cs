@@ -6,7 +6,6 @@ using Gateway.Listening.HostViews;
 using ServiceStack.ServiceInterface;
 
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace Gateway.ListeningService
@@ -113,7 +112,7 @@ namespace Gateway.ListeningService
                 Id = evt.Id.ToString(),
                 ListenerName = evt.ListenerName,
                 WorkflowInstanceKey = evt.WorkflowInstanceKey,
-                Criteria = (IDictionary<string, string>)evt.Criteria
+                Criteria = evt.Criteria
             } : null;
         }
         
