@@ -25,7 +25,7 @@ namespace Gateway.Listening.HostAdapters
         {
             _contract = contract;
             // The handle manages the add-in contract's lifetime and is released in Dispose.
-            _handle = new ContractHandle((IContract)contract);
+            _handle = new ContractHandle(contract);
         }
 
         public string Name { get { return _contract.Name; } }
@@ -67,7 +67,7 @@ namespace Gateway.Listening.HostAdapters
             // AppDomainUnloadedException; that case is ignored so the handle is still released.
             try
             {
-                ((IDisposable)_contract).Dispose();
+                _contract.Dispose();
             }
             catch (AppDomainUnloadedException) { }
 

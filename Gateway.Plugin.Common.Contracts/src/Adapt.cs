@@ -22,7 +22,7 @@ namespace Gateway.Plugin.Common.Contracts
             // otherwise a new adapter wraps it.
             if (!RemotingServices.IsObjectOutOfAppDomain(contract) &&
                 contract.GetType().Equals(typeof(TAdapter)))
-                return (object)contract as TAdapter;
+                return contract as TAdapter;
             // TAdapter needs a public constructor taking exactly TContract; without one, ctor is
             // null and the call throws.
             var ctor = typeof(TAdapter).GetConstructor(new[] { typeof(TContract) });
@@ -38,7 +38,7 @@ namespace Gateway.Plugin.Common.Contracts
             // otherwise wrap it.
             if (!RemotingServices.IsObjectOutOfAppDomain(view) &&
                 view.GetType().Equals(typeof(TAdapter)))
-                return (object)view as TAdapter;
+                return view as TAdapter;
             var ctor = typeof(TAdapter).GetConstructor(new[] { typeof(TView) });
             return ctor.Invoke(new object[] { view }) as TAdapter;
         }

@@ -34,7 +34,7 @@ namespace Gateway.Plugin.Common.HostAdapters
 
         public void LogDebugFormat(string format, params string[] args)
         {
-            _view.LogDebugFormat(format, (object[])args);
+            _view.LogDebugFormat(format, args);
         }
 
         public void LogError(string message)
@@ -54,7 +54,7 @@ namespace Gateway.Plugin.Common.HostAdapters
 
         public void LogErrorFormat(string format, params string[] args)
         {
-            _view.LogErrorFormat(format, (object[])args);
+            _view.LogErrorFormat(format, args);
         }
 
         public void LogFatal(string message)
@@ -74,7 +74,7 @@ namespace Gateway.Plugin.Common.HostAdapters
 
         public void LogFatalFormat(string format, params string[] args)
         {
-            _view.LogFatalFormat(format, (object[])args);
+            _view.LogFatalFormat(format, args);
         }
 
         public void LogInfo(string message)
@@ -94,7 +94,7 @@ namespace Gateway.Plugin.Common.HostAdapters
 
         public void LogInfoFormat(string format, params string[] args)
         {
-            _view.LogInfoFormat(format, (object[])args);
+            _view.LogInfoFormat(format, args);
         }
 
         public void LogWarn(string message)
@@ -114,7 +114,7 @@ namespace Gateway.Plugin.Common.HostAdapters
 
         public void LogWarnFormat(string format, params string[] args)
         {
-            _view.LogWarnFormat(format, (object[])args);
+            _view.LogWarnFormat(format, args);
         }
 
         public bool IsDebugEnabled

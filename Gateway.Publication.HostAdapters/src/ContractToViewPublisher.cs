@@ -171,7 +171,7 @@ namespace Gateway.Publication.HostAdapters
             // still marked disposed.
             try
             {
-                ((IDisposable)_contract).Dispose();
+                _contract.Dispose();
             }
             catch (AppDomainUnloadedException)
             {

@@ -72,7 +72,7 @@ namespace Gateway.Reporting.HostAdapters
             // is gone; swallowing it lets the handle below still be released.
             try
             {
-                ((IDisposable)_contract).Dispose();
+                _contract.Dispose();
             }
             catch (AppDomainUnloadedException) { } // nothing we can do
 
