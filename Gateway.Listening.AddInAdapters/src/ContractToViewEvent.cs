@@ -72,10 +72,9 @@ namespace Gateway.Listening.AddInAdapters
         {
             // The results are turned back into a dictionary contract so they can cross the
             // isolation boundary to the event contract.
-            var dictionaryContract = Adapt.ToContract<IDictionaryView, IDictionary, ViewToContractDictionary>(results);
             // The result of the contract's Invoke is returned unchanged; the timeout defaults to
             // 30000 ms, 30 seconds, when the caller passes none.
-            return this._contract.Invoke(dictionaryContract, timeoutInMilliseconds);
+            return this._contract.Invoke(Adapt.ToContract<IDictionaryView, IDictionary, ViewToContractDictionary>(results), timeoutInMilliseconds);
         }
 
         #endregion

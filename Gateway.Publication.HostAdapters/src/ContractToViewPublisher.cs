@@ -88,9 +88,7 @@ namespace Gateway.Publication.HostAdapters
 
             // The host's logger view cannot cross the isolation boundary as is, so it is wrapped
             // in a contract the plug-in side can call back through.
-            var loggerFactoryContract = Gateway.Plugin.Common.Contracts.Adapt.ToContract<Gateway.Plugin.Common.HostViews.ILoggerFactoryView, Gateway.Plugin.Common.Contracts.ILoggerFactory, Gateway.Plugin.Common.HostAdapters.ViewToContractLoggerFactory>(loggerFactory);
-            
-            _contract.Initialize(servicePort, loggerFactoryContract);
+            _contract.Initialize(servicePort, Gateway.Plugin.Common.Contracts.Adapt.ToContract<Gateway.Plugin.Common.HostViews.ILoggerFactoryView, Gateway.Plugin.Common.Contracts.ILoggerFactory, Gateway.Plugin.Common.HostAdapters.ViewToContractLoggerFactory>(loggerFactory));
         }
 
         /// <summary>

@@ -33,9 +33,8 @@ namespace Gateway.Reporting.AddInAdapters
         {
             // Host contracts must be wrapped as views before the plug-in sees them; the plug-in
             // never gets a raw contract.
-            var logFactoryView = Adapt.ToView<ILoggerFactory, Gateway.Plugin.Common.AddInViews.ILoggerFactoryView, Gateway.Plugin.Common.AddInAdapters.ContractToViewLoggerFactory>(loggerFactory);
-
-            _view.Initialize(logFactoryView, Adapt.ToView<IDictionary, Gateway.Plugin.Common.AddInViews.IDictionaryView, Gateway.Plugin.Common.AddInAdapters.ContractToViewDictionary>(dictionary));
+            _view.Initialize(Adapt.ToView<ILoggerFactory, Gateway.Plugin.Common.AddInViews.ILoggerFactoryView, Gateway.Plugin.Common.AddInAdapters.ContractToViewLoggerFactory>(loggerFactory),
+                             Adapt.ToView<IDictionary, Gateway.Plugin.Common.AddInViews.IDictionaryView, Gateway.Plugin.Common.AddInAdapters.ContractToViewDictionary>(dictionary));
         }
 
         public void Report(string agentName, IDictionary info)

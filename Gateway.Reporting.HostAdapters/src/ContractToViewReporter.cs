@@ -50,8 +50,7 @@ namespace Gateway.Reporting.HostAdapters
             }
 
             // Views are wrapped as contracts because only contracts cross the isolation boundary.
-            ILoggerFactory loggerFactoryContract = loggerFactory.ToContract<ILoggerFactoryView, ILoggerFactory, ViewToContractLoggerFactory>();
-            _contract.Initialize(loggerFactoryContract,
+            _contract.Initialize(loggerFactory.ToContract<ILoggerFactoryView, ILoggerFactory, ViewToContractLoggerFactory>(),
                 configuration.ToContract<IDictionaryView, IDictionary, ViewToContractDictionary>());
         }
 
