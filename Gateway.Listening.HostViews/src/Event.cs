@@ -35,20 +35,20 @@ namespace Gateway.Listening.HostViews
                 // jobId is read but not used below.
                 Criteria.TryGetValue("JobId", out jobId);
 
-                var ret = false;
+                var handled = false;
                 // The callback runs on a pool thread so the caller can stop waiting; on timeout it
                 // keeps running and its result is discarded.
-                var task = System.Threading.Tasks.Task.Factory.StartNew(() => ret = _callback.Invoke(results, _workflowInstanceKey));
+                var task = System.Threading.Tasks.Task.Factory.StartNew(() => handled = _callback.Invoke(results, _workflowInstanceKey));
                 
-                var timeout = task.Wait(timeoutInMilliseconds);
-                if (!timeout)
+                var completed = task.Wait(timeoutInMilliseconds);
+                if (!completed)
                 {
                     _loggerFactory.GetLogger(typeof(Event).ToString()).LogErrorFormat("Client callback timeout. workflowInstanceKey : {0}", _workflowInstanceKey);
                 }
 
                 // True only when the callback finished within the limit and returned true; a
                 // timeout or false counts as not handled.
-                return timeout && ret;
+                return completed && handled;
             }
             catch (Exception ex)
             {

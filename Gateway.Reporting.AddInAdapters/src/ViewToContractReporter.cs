@@ -29,12 +29,12 @@ namespace Gateway.Reporting.AddInAdapters
 
         public bool IsInitialized { get { return _view.IsInitialized; } }
 
-        public void Initialize(ILoggerFactory loggerFactory, IDictionary dictionary)
+        public void Initialize(ILoggerFactory loggerFactory, IDictionary configuration)
         {
             // Host contracts must be wrapped as views before the plug-in sees them; the plug-in
             // never gets a raw contract.
             _view.Initialize(Adapt.ToView<ILoggerFactory, Gateway.Plugin.Common.AddInViews.ILoggerFactoryView, Gateway.Plugin.Common.AddInAdapters.ContractToViewLoggerFactory>(loggerFactory),
-                             Adapt.ToView<IDictionary, Gateway.Plugin.Common.AddInViews.IDictionaryView, Gateway.Plugin.Common.AddInAdapters.ContractToViewDictionary>(dictionary));
+                             Adapt.ToView<IDictionary, Gateway.Plugin.Common.AddInViews.IDictionaryView, Gateway.Plugin.Common.AddInAdapters.ContractToViewDictionary>(configuration));
         }
 
         public void Report(string agentName, IDictionary info)
