@@ -7,7 +7,7 @@ using Gateway.Plugin.Common.AddInViews;
 namespace Gateway.Plugin.Common.AddInAdapters
 {
     /// <summary>
-    /// Wraps a host-side dictionary view so it can be handed across the isolation boundary as a
+    /// Wraps an add-in side dictionary view so it can be handed across the isolation boundary as a
     /// contract; every member forwards to the view unchanged.
     /// </summary>
     [AddInAdapter]
