@@ -60,7 +60,7 @@ namespace EntityFramework.PostgreSql
 
         private string Returning(DbExpression returning)
         {
-            return returning == null ? string.Empty : " RETURNING " + Columns((DbNewInstanceExpression)returning);
+            return returning == null ? string.Empty : " RETURNING " + Columns(returning);
         }
 
         /// <summary>
