@@ -38,21 +38,18 @@ namespace EntityFramework.PostgreSql
             var table = Table(((DbScanExpression)modification.Target.Expression).Target);
             var insert = tree as DbInsertCommandTree;
             var update = tree as DbUpdateCommandTree;
-            string sql;
             if (insert != null)
             {
                 var clauses = insert.SetClauses.Cast<DbSetClause>().ToList();
-                sql = "INSERT INTO " + table + " (" + string.Join(", ", clauses.Select(c => c.Property.Accept(this))) +
-                      ") VALUES (" + string.Join(", ", clauses.Select(c => c.Value.Accept(this))) + ")";
-                return sql + Returning(insert.Returning);
+                return "INSERT INTO " + table + " (" + string.Join(", ", clauses.Select(c => c.Property.Accept(this))) +
+                       ") VALUES (" + string.Join(", ", clauses.Select(c => c.Value.Accept(this))) + ")" + Returning(insert.Returning);
             }
 
             if (update != null)
             {
-                sql = "UPDATE " + table + " SET " +
-                      string.Join(", ", update.SetClauses.Cast<DbSetClause>().Select(c => c.Property.Accept(this) + " = " + c.Value.Accept(this))) +
-                      " WHERE " + update.Predicate.Accept(this);
-                return sql + Returning(update.Returning);
+                return "UPDATE " + table + " SET " +
+                       string.Join(", ", update.SetClauses.Cast<DbSetClause>().Select(c => c.Property.Accept(this) + " = " + c.Value.Accept(this))) +
+                       " WHERE " + update.Predicate.Accept(this) + Returning(update.Returning);
             }
 
             return "DELETE FROM " + table + " WHERE " + ((DbDeleteCommandTree)tree).Predicate.Accept(this);
