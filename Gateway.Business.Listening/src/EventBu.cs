@@ -74,7 +74,7 @@ namespace Gateway.Business.Listening
             }
 
             // Did not want to do this here
-            if (!_listener.IsInitalized)
+            if (!_listener.IsInitialized)
             {
                 throw new InvalidOperationException(string.Format("Listener {0} not initialized", _listener.Name));
             }

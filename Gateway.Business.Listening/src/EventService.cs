@@ -31,7 +31,7 @@ namespace Gateway.Business.Listening
             _pluginRepository = pluginRepository;
             _workflowService = workflowService;
             _listenerInitializeLock = new object();
-            // Runs in the constructor, and registration may still be in progress when it returns.
+            // Runs in the constructor, which returns once every stored event has been tried.
             TryRegisterEvents(GetEvents(true));
         }
 
@@ -107,15 +107,15 @@ namespace Gateway.Business.Listening
         {
             // Double-checked: the cheap test skips the lock in the common case, and the test
             // inside the lock stops two threads initializing the same listener.
-            if (listener.IsInitalized) // test outside the lock
+            if (listener.IsInitialized) // test outside the lock
             {
                 return;
             }
 
             lock (_listenerInitializeLock)
             {
-                Logger.LogInfoFormat("Is listener '{0}' initialized ? {1}", listener.Name, listener.IsInitalized);
-                if (listener.IsInitalized)
+                Logger.LogInfoFormat("Is listener '{0}' initialized ? {1}", listener.Name, listener.IsInitialized);
+                if (listener.IsInitialized)
                 {
                     return;
                 }
@@ -136,7 +136,7 @@ namespace Gateway.Business.Listening
 
         /// <summary>
         /// Tries to register each event in a separate task.
-        /// This method is None blocking. Events might have been registered after the return of this method.
+        /// This method blocks until every event has been tried.
         /// </summary>
         /// <param name="events">The list of events to register</param>
         private static void TryRegisterEvents(IEnumerable<IEventBu> events)

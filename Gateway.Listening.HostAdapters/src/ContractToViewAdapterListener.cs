@@ -32,7 +32,7 @@ namespace Gateway.Listening.HostAdapters
 
         public string Description { get { return _contract.Description; } }
 
-        public bool IsInitalized { get { return _contract.IsInitialized; } }
+        public bool IsInitialized { get { return _contract.IsInitialized; } }
 
         /// <summary>
         /// The view that calls into RegisterEvent passes in the view of an event object. 

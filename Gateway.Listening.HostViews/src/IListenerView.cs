@@ -12,7 +12,7 @@ namespace Gateway.Listening.HostViews
     {
         string Name { get; }
         string Description { get; }
-        bool IsInitalized { get; }
+        bool IsInitialized { get; }
         void Initialize(ILoggerFactoryView loggerFactory, IDictionaryView configuration);
         /// <summary>
         /// Each event is registered under the key of the workflow instance that waits on it.
